@@ -1,0 +1,70 @@
+using System;
+using System.Drawing;
+using System.ComponentModel;
+using System.Windows.Forms;
+using System.Data.SqlClient;
+
+namespace MART_PDA_SERVER
+{
+    /// <summary>
+    /// One form per handheld. Each subclass only supplies its key to the shared setup in MainForm.
+    /// </summary>
+    public class Pda12Form : MainForm
+    {
+        private System.ComponentModel.IContainer components = null;
+
+        private BasicModul basicModul = new BasicModul();
+        /// <summary>
+        /// This key is passed to InitialSetting on load, so it must match the settings entry for
+        /// this device.
+        /// </summary>
+        private string gubunKey = "PDA_12";
+
+        public Pda12Form()
+        {
+            InitializeComponent();
+        }
+
+        private void Pda12Form_Load(object sender, System.EventArgs e)
+        {
+            // Setup runs on load and not in the constructor, after the designer layout has been
+            // applied.
+            InitialSetting(gubunKey);
+        }
+
+        /// <summary> 
+        /// 사용중인 모든 리소스를 정리합니다.
+        /// </summary>
+        /// <param name="disposing">관리되는 리소스를 삭제해야 하면 true이고, 그렇지 않으면 false입니다.</param>
+        protected override void Dispose(bool disposing)
+        {
+            if (disposing && (components != null))
+            {
+                components.Dispose();
+            }
+            base.Dispose(disposing);
+        }
+
+        #region Windows Form 디자이너에서 생성한 코드
+        /// <summary>
+        /// 디자이너 지원에 필요한 메서드입니다. 
+        /// 이 메서드의 내용을 코드 편집기로 수정하지 마십시오.
+        /// </summary>
+        private void InitializeComponent()
+        {
+			this.SuspendLayout();
+			// 
+			// Pda12Form
+			// 
+			this.AutoScaleDimensions = new System.Drawing.SizeF(7F, 12F);
+			this.AutoScaleMode = System.Windows.Forms.AutoScaleMode.Font;
+			this.ClientSize = new System.Drawing.Size(284, 264);
+			this.Name = "Pda12Form";
+			this.Text = "Pda12Form";
+			this.Load += new System.EventHandler(this.Pda12Form_Load);
+			this.ResumeLayout(false);
+        }
+        #endregion
+
+    }
+}

@@ -1,0 +1,53 @@
+using System;
+using System.ComponentModel;
+using System.Drawing;
+using System.Windows.Forms;
+
+namespace MART_PDA_SERVER
+{
+    /// <summary>
+    /// Terminal window for key "PDA_15"; unlike the 663x416 PDA forms, it keeps its control box and
+    /// is resizable at 284x264.
+    /// </summary>
+    public class Pda15Form : MainForm
+    {
+        BasicModul basicModul = new BasicModul();
+
+        string gubunKey = "PDA_15";
+
+        private System.ComponentModel.IContainer components = null;
+
+        public Pda15Form()
+        {
+            InitializeComponent();
+        }
+
+        private void Pda15Form_Load(object sender, EventArgs e)
+        {
+            // The key passed here picks this terminal's settings, so it must not be reused by
+            // another form.
+            InitialSetting(gubunKey);
+        }
+
+        protected override void Dispose(bool disposing)
+        {
+            if (disposing && (components != null))
+            {
+                components.Dispose();
+            }
+            base.Dispose(disposing);
+        }
+
+        private void InitializeComponent()
+        {
+            this.SuspendLayout();
+            this.AutoScaleDimensions = new System.Drawing.SizeF(7F, 12F);
+            this.AutoScaleMode = System.Windows.Forms.AutoScaleMode.Font;
+            this.ClientSize = new System.Drawing.Size(284, 264);
+            this.Name = "Pda15Form";
+            this.Text = "Pda15Form";
+            this.Load += new System.EventHandler(this.Pda15Form_Load);
+            this.ResumeLayout(false);
+        }
+    }
+}
