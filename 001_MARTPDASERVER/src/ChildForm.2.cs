@@ -13,7 +13,7 @@ namespace MART_PDA_SERVER
 {
     #region [클라이언트폼 ]
 
-    public partial class ChildForm : Form
+    partial class MainForm
     {
         /// <summary>
         /// PDA 입고
@@ -1756,7 +1756,7 @@ namespace MART_PDA_SERVER
                             #endregion
                         }
                     }
-                    else return;
+                    else break;
                 }
                 catch (Exception error)
                 {
@@ -1771,6 +1771,10 @@ namespace MART_PDA_SERVER
                     }
                 }
             }
+            // 단말기 접속이 끊기면 그 슬롯을 비운다.
+            lock (this)
+                foreach (System.Collections.DictionaryEntry slot in HTSocketHolder)
+                    if (slot.Value == acceptSocket) { StopTheThread((long)slot.Key); break; }
         }
         #endregion
     }

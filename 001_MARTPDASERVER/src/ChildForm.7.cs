@@ -161,8 +161,8 @@ namespace MART_PDA_SERVER
                     }
                     else if (gubun == "[ORDER]")
                     {
-                        dsOrder = rows["dsOrder"].ToString();
-                        qtyRequest = basicModul.ToInt(rows["qtyRequest"]);
+                        string dsOrder = rows["dsOrder"].ToString();
+                        int qtyRequest = basicModul.ToInt(rows["qtyRequest"]);
 
                         // A cancel ("1") is stored as a negative quantity. The delete before the
                         // insert keeps one request per store, kind and item, with the newest

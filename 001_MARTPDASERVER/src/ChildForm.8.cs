@@ -31,7 +31,7 @@ namespace MART_PDA_SERVER
             "  WHERE  CD_STORE = @cdStore " +
             "  ";
 
-            reader = dbTools.DBExecuteDataReaderTrans(strSql, new string[] { "cdStore" }, new string[] { cdStore }, sqlConnection, sqlTransaction, out getRowCount, out errMsg);
+            reader = dbTools.DBExecuteDataReaderTrans(strSql, new string[] { "cdStore" }, new string[] { cdStore }, sqlConnection, sqlTransaction, ref getRowCount, ref errMsg);
             if (getRowCount != "0000")
             {
                 if (!reader.IsClosed)
@@ -74,7 +74,7 @@ namespace MART_PDA_SERVER
 			"      AND  YM_STOCK = @ymStock " +
 			"      AND  YN_CLOSE = 'Y' " +
 			"  ";
-			reader = dbTools.DBExecuteDataReaderTrans(strSql, new string[] { "cdStore", "ymStock" }, new string[] { dr["cdStore"].ToString(), closeMonth }, sqlConnection, sqlTransaction, out getRowCount, out errMsg);
+			reader = dbTools.DBExecuteDataReaderTrans(strSql, new string[] { "cdStore", "ymStock" }, new string[] { dr["cdStore"].ToString(), closeMonth }, sqlConnection, sqlTransaction, ref getRowCount, ref errMsg);
 			if (getRowCount != "0000")
 			{
 				if (!reader.IsClosed)
@@ -101,7 +101,7 @@ namespace MART_PDA_SERVER
                 "  WHERE  T1.CD_STORE = @cdStore " +
                 "  AND  T1.CD_KIND = '60' " +
                 "  AND  T1.NM_CODE1 = @closeMonth ";
-                reader = dbTools.DBExecuteDataReaderTrans(strSql, new string[] { "cdStore", "closeMonth" }, new string[] { dr["cdStore"].ToString(), closeMonth }, sqlConnection, sqlTransaction, out getRowCount, out errMsg);
+                reader = dbTools.DBExecuteDataReaderTrans(strSql, new string[] { "cdStore", "closeMonth" }, new string[] { dr["cdStore"].ToString(), closeMonth }, sqlConnection, sqlTransaction, ref getRowCount, ref errMsg);
                 if (getRowCount != "0000")
                 {
                     if (!reader.IsClosed)
@@ -124,7 +124,7 @@ namespace MART_PDA_SERVER
                     "     FROM  MS_CODE T1 " +
                     "     WHERE  T1.CD_STORE = @cdStore " +
                     "      AND  T1.CD_KIND = '60' ";
-                    reader = dbTools.DBExecuteDataReaderTrans(strSql, new string[] { "cdStore" }, new string[] { dr["cdStore"].ToString() }, sqlConnection, sqlTransaction, out getRowCount, out errMsg);
+                    reader = dbTools.DBExecuteDataReaderTrans(strSql, new string[] { "cdStore" }, new string[] { dr["cdStore"].ToString() }, sqlConnection, sqlTransaction, ref getRowCount, ref errMsg);
                     if (getRowCount != "0000")
                     {
                         if (!reader.IsClosed)
@@ -144,7 +144,7 @@ namespace MART_PDA_SERVER
 
                     // NM_CODE1 holds the month, NM_CODE3 the id from dr, and DT_CHANGE the local
                     // time.
-                    dbTools.DBExecuteSQLTrans(strSql, new string[] { "cdStore", "cdCode", "nmCode1", "nmCode2", "nmCode3", "cdSawonChg", "dtChange" }, new string[] { dr["cdStore"].ToString(), df, closeMonth, "판매전표", dr["ymdBuy"].ToString(), dr["id"].ToString(), DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss")  }, sqlConnection, sqlTransaction, out getRowCount, out errMsg);
+                    dbTools.DBExecuteSQLTrans(strSql, new string[] { "cdStore", "cdCode", "nmCode1", "nmCode2", "nmCode3", "cdSawonChg", "dtChange" }, new string[] { dr["cdStore"].ToString(), df, closeMonth, "판매전표", dr["ymdBuy"].ToString(), dr["id"].ToString(), DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss")  }, sqlConnection, sqlTransaction, ref getRowCount, ref errMsg);
                     if (getRowCount != "0000")
                     {
                         sqlConnection.Close();
@@ -160,7 +160,7 @@ namespace MART_PDA_SERVER
 				"   WHERE  CD_STORE  = @cdStore " +
 				"     AND  YM_STOCK  > @ymStock " +
 				"  ";
-				dbTools.DBExecuteSQLTrans(strSql, new string[] { "cdStore", "ymStock" }, new string[] { dr["cdStore"].ToString(), closeMonth }, sqlConnection, sqlTransaction, out getRowCount, out errMsg);
+				dbTools.DBExecuteSQLTrans(strSql, new string[] { "cdStore", "ymStock" }, new string[] { dr["cdStore"].ToString(), closeMonth }, sqlConnection, sqlTransaction, ref getRowCount, ref errMsg);
 				if (getRowCount != "0000")
 				{
 					sqlConnection.Close();
@@ -173,7 +173,7 @@ namespace MART_PDA_SERVER
 				"   WHERE  CD_STORE  = @cdStore " +
 				"     AND  YM_STOCK  = @ymStock " +
 				"  ";
-				dbTools.DBExecuteSQLTrans(strSql, new string[] { "cdStore", "ymStock" }, new string[] { dr["cdStore"].ToString(), closeMonth }, sqlConnection, sqlTransaction, out getRowCount, out errMsg);
+				dbTools.DBExecuteSQLTrans(strSql, new string[] { "cdStore", "ymStock" }, new string[] { dr["cdStore"].ToString(), closeMonth }, sqlConnection, sqlTransaction, ref getRowCount, ref errMsg);
 				if (getRowCount != "0000")
 				{
 					sqlConnection.Close();

@@ -3,8 +3,6 @@ using System.Windows.Forms;
 using System.Net.Sockets;
 using System.Data;
 using System.Data.SqlClient;
-using IWshRuntimeLibrary;
-using NetFwTypeLib;
 using System.Runtime.InteropServices;
 using System.IO.Ports;
 
@@ -131,7 +129,6 @@ namespace MART_PDA_SERVER
             // until one terminal connects; the window does not respond until then, and only that
             // first connection is accepted.
             TCPListnerAcceptSocket = ServerTCPListner.AcceptSocket();
-            ReadingServerSocket();
         }
     }
 }

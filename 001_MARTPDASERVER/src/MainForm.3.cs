@@ -4,7 +4,6 @@ using System;
 using System.Data.SqlClient;
 using System.Net.Sockets;
 
-using NetFwTypeLib;
 using System.Windows.Forms;
 
 

@@ -1,11 +1,9 @@
 using System;
 using System.Windows.Forms;
 using System.Net.Sockets;
-using NetFwTypeLib;
 
 using System.Data.SqlClient;
 
-using IWshRuntimeLibrary;
 
 
 namespace MART_PDA_SERVER

@@ -331,6 +331,7 @@ namespace MART_PDA_SERVER
             // 
             // dataGridView
             // 
+            this.dataGridView.AllowUserToAddRows = false;
             this.dataGridView.AutoGenerateColumns = false;
             dataGridViewCellStyle1.Alignment = System.Windows.Forms.DataGridViewContentAlignment.MiddleCenter;
             dataGridViewCellStyle1.BackColor = System.Drawing.SystemColors.Control;
@@ -552,13 +553,13 @@ namespace MART_PDA_SERVER
 		}
 		#endregion
 
-		private delegate void listDataTableCallback();
+		private delegate void listDataTableCallback(System.Data.DataRow dRow);
 
 		//================================================================================
 	    // listDataTable
 	    // Grid에 들어갈 DataSource 전송.
 	    //================================================================================
-		private void setListDataTable()
+		private void setListDataTable(System.Data.DataRow dRow)
 		{
 			try
 			{
@@ -569,10 +570,18 @@ namespace MART_PDA_SERVER
 					listDataTableCallback x_listDataTableCallback = new listDataTableCallback(this.setListDataTable);
 					// Invoke blocks the calling thread until the UI thread runs the delegate. If
 					// the UI thread is waiting on this thread, both stop.
-					this.Invoke(x_listDataTableCallback, new object[]{});
+					this.Invoke(x_listDataTableCallback, new object[]{ dRow });
 				}
 				else
 				{
+					listDataTable.Rows.Add(dRow);
+
+					// The grid keeps at most 20 rows. Once a row is added past that, the oldest is
+					// dropped.
+					if(listDataTable.Rows.Count > 20)
+					{
+						listDataTable.Rows[0].Delete();
+					}
 					dataGridView.Invalidate();
 				}
 			}
@@ -599,15 +608,7 @@ namespace MART_PDA_SERVER
 					dRow["pdaNo"] = pdaNo;
 					dRow["message"] = message;
 
-					listDataTable.Rows.Add(dRow);
-
-					// The grid keeps at most 20 rows. Once a row is added past that, the oldest is
-					// dropped.
-					if(listDataTable.Rows.Count > 20)
-					{
-						listDataTable.Rows[0].Delete();
-					}
-				    setListDataTable();
+				    setListDataTable(dRow);
 				}
 
                 // 로그파일 생성.

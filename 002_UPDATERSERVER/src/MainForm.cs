@@ -5,6 +5,7 @@ using System.Diagnostics;
 using System.Xml;
 using System.IO;
 using System.Reflection;
+using MART_PDA_SERVER;
 
 namespace UPDATER_SERVER
 {
