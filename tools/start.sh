@@ -6,7 +6,7 @@
 set -euo pipefail
 cd "$(dirname "$0")/.."
 program=${1:?MART_PDA_SERVER or UPDATER_SERVER}
-export DISPLAY=${DISPLAY:-:99} MONO_IOMAP=all
+export DISPLAY=${DISPLAY:-:99} MONO_IOMAP=all MONO_WINFORMS_XIM_STYLE=disabled
 xdpyinfo >/dev/null 2>&1 || { Xvfb "$DISPLAY" -screen 0 1280x1024x24 >/dev/null 2>&1 & sleep 2; }
 dotnet build 002_UPDATERSERVER/UPDATER_SERVER.csproj -nologo -v:q >/dev/null
 dotnet build 001_MARTPDASERVER/MART_PDA_SERVER.csproj -nologo -v:q >/dev/null

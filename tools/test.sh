@@ -3,7 +3,7 @@
 # (default :99, started here with Xvfb when nothing answers there).
 set -euo pipefail
 cd "$(dirname "$0")/.."
-export DISPLAY=${DISPLAY:-:99} MONO_IOMAP=all
+export DISPLAY=${DISPLAY:-:99} MONO_IOMAP=all MONO_WINFORMS_XIM_STYLE=disabled
 xdpyinfo >/dev/null 2>&1 || { Xvfb "$DISPLAY" -screen 0 1280x1024x24 >/dev/null 2>&1 & sleep 2; }
 tools/start-ftp.sh
 [ -x tools/start-db.sh ] && tools/start-db.sh

@@ -10,7 +10,8 @@ namespace MartPdaServer.Tests
 {
     /// <summary>
     /// Runs MART_PDA_SERVER.exe or UPDATER_SERVER.exe as a user does: mono, MONO_IOMAP=all, the X
-    /// display of the run, from a copy of the build folder with its own config.ini.
+    /// display of the run (input method off, so typed keys reach text boxes under Xvfb), from a
+    /// copy of the build folder with its own config.ini.
     /// </summary>
     public sealed class ProgramRun : IDisposable
     {
@@ -46,6 +47,7 @@ namespace MartPdaServer.Tests
             start.WorkingDirectory = Folder;
             start.UseShellExecute = false;
             start.EnvironmentVariables["MONO_IOMAP"] = "all";
+            start.EnvironmentVariables["MONO_WINFORMS_XIM_STYLE"] = "disabled";
             if (string.IsNullOrEmpty(start.EnvironmentVariables["DISPLAY"])) start.EnvironmentVariables["DISPLAY"] = ":99";
             Process.Start(start);
         }
@@ -69,9 +71,18 @@ namespace MartPdaServer.Tests
             return Run("xwininfo", "-root -tree");
         }
 
-        public static void PressEnter(string windowName)
+        /// <summary>Types text and Enter into the window named windowName.</summary>
+        public static void Type(string windowName, string text)
         {
-            Run("xdotool", "search --name \"^" + windowName + "$\" windowactivate --sync key Return");
+            Run("xdotool", "search --name \"^" + windowName + "$\" windowfocus --sync");
+            Run("xdotool", "type --delay 50 \"" + text + "\"");
+            PressEnter();
+        }
+
+        /// <summary>Presses Enter in the window that has the focus, a message box when one shows.</summary>
+        public static void PressEnter()
+        {
+            Run("xdotool", "key Return");
         }
 
         public static string Run(string fileName, string arguments)
