@@ -294,7 +294,7 @@ namespace MART_PDA_SERVER
                                 SL_ORDER_D T5 ON   T4.CD_STORE  = T5.CD_STORE
                                              AND  T4.YMD_ORDER = T5.YMD_ORDER
                                              AND  T4.NO_ORDER  = T5.NO_ORDER
-                                             AND  T4.CD_GOODS  = T5.CD_GOODS
+                                             AND  T1.CD_GOODS  = T5.CD_GOODS
                           WHERE  T1.CD_STORE = @cdStore
                           AND  T1.YMD_BUY  = @ymdBuy
                           AND  T1.NO_BUY   = @noBuy

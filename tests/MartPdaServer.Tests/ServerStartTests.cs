@@ -16,7 +16,7 @@ namespace MartPdaServer.Tests
     {
         public static string Config(params string[] sections)
         {
-            return "[공통]\nUPDATE_URL=127.0.0.1\nDB연결=" + Environment.GetEnvironmentVariable("MART_DB") + "\n" + string.Concat(sections);
+            return "[공통]\nUPDATE_URL=127.0.0.1\nDB연결=" + Db.ConnectionString + "\n" + string.Concat(sections);
         }
 
         public static string Section(string noPda, string cdStore, object port)
