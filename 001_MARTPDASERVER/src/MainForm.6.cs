@@ -74,7 +74,7 @@ namespace MART_PDA_SERVER
                 // The loop depends on row order. For [BUY_D] and [SALE_D], header work runs only
                 // when the key changes from the previous row. Detail rows of one buy or sale must
                 // therefore arrive together, or a second header is written for the same key.
-                foreach (DataRow dr in dataTable.Select())
+                foreach (DataRow dr in (gubun == "[BUY_H]" || gubun == "[SALE_H]" ? masterDataTable : dataTable).Select())
                 {
                     if (gubun == "[INPUTGOODS]")
                     {
@@ -1228,7 +1228,6 @@ namespace MART_PDA_SERVER
                                   "          @amtCashRcp," +
                                   "          @amtCard," +
                                   "          @amtTrust," +
-                                  "          0," +
                                   "          0," +
                                   "          0," +
                                   "          0," +

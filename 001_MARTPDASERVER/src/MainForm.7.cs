@@ -60,8 +60,8 @@ namespace MART_PDA_SERVER
             }
             dataReader.Close();
 
-            // The reopening steps below run only when the month is closed. If it is open, the
-            // transaction stays uncommitted and the connection stays open for the caller.
+            // The reopening steps below run only when the month is closed. They join the caller's
+            // transaction, which the caller commits together with the slip it then stores.
             if (ynClose == "Y")
             {
                 sql = "  SELECT  T1.CD_CODE"
@@ -125,10 +125,11 @@ namespace MART_PDA_SERVER
 
                     paramVariable = new string[] { "cdStore", "cdCode", "nmCode1", "nmCode2", "nmCode3", "cdSawonChg", "dtChange" };
                     // NM_CODE1 holds the reopened month, NM_CODE2 the fixed label, NM_CODE3 the
-                    // sale date, and CD_SAWON_CHG the row's id. The lookup above matches on
-                    // NM_CODE1, so changing this order breaks duplicate detection.
-                    paramValue = new string[] { dr["cdStore"].ToString(), newCdCode, closeMonth, "판매전표", dr["ymdBuy"].ToString(),
-                                                dr["id"].ToString(), DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss") };
+                    // slip date of the detail row, and CD_SAWON_CHG the uploading staff id from
+                    // the slip header. The lookup above matches on NM_CODE1, so changing this
+                    // order breaks duplicate detection.
+                    paramValue = new string[] { dr["cdStore"].ToString(), newCdCode, closeMonth, "판매전표", dr[dr.Table.Columns.Contains("ymdSale") ? "ymdSale" : "ymdBuy"].ToString(),
+                                                masterDataTable.Rows[0][masterDataTable.Columns.Contains("id") ? "id" : "cdSawon"].ToString(), DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss") };
                     dbTools.DBExecuteSQLTrans(sql, paramVariable, paramValue, sqlConnection, sqlTransaction, ref errorCode, ref errorDesc);
 
                     if (errorCode != "0000")
@@ -173,13 +174,6 @@ namespace MART_PDA_SERVER
                 // Callers can check alertMessage for this tag to learn that a closed month was
                 // reopened.
                 alertMessage = alertMessage + "[ALERT_SALE_TEMP]";
-
-                // The commit happens here, inside the method, so on this path the caller's
-                // transaction is finished and the connection closed. The caller must not commit or
-                // use either afterward.
-                sqlTransaction.Commit();
-
-                sqlConnection.Close();
             }
         }
 
