@@ -43,7 +43,7 @@ namespace MartPdaServer.Tests
             client.GetStream().Write(data, 0, data.Length);
         }
 
-        /// <summary>The next reply without its º…№ frame.</summary>
+        /// <summary>The next reply without its º…№ frame; a [TEMPERROR] sent behind the frame stays.</summary>
         public string Receive(int seconds = 30)
         {
             NetworkStream stream = client.GetStream();
@@ -59,7 +59,7 @@ namespace MartPdaServer.Tests
                     Array.Copy(buffer, 0, received, received.Length - read, read);
                 }
                 string text = Encoding.Unicode.GetString(received, 0, received.Length & ~1);
-                if (text.EndsWith("№")) return text.TrimStart('º').TrimEnd('№');
+                if (text.Contains("№")) return text.Replace("º", "").Replace("№", "");
                 if (DateTime.Now > until) throw new TimeoutException("no reply, got: " + text);
                 WhileWaiting();
             }
