@@ -9,4 +9,7 @@ tools/start-ftp.sh
 [ -x tools/start-db.sh ] && tools/start-db.sh
 dotnet build 002_UPDATERSERVER/UPDATER_SERVER.csproj -nologo -v:q
 dotnet build tests/MartPdaServer.Tests/MartPdaServer.Tests.csproj -nologo -v:q
-mono "$HOME/.nuget/packages/xunit.runner.console/2.9.3/tools/net48/xunit.console.exe" bin/tests/MartPdaServer.Tests.dll -noshadow "$@"
+log=$(mktemp)
+mono "$HOME/.nuget/packages/xunit.runner.console/2.9.3/tools/net48/xunit.console.exe" bin/tests/MartPdaServer.Tests.dll -noshadow "$@" | tee "$log"
+read -r total errors failed skipped <<<"$(grep -a "Total:" "$log" | tail -n 1 | grep -o '[0-9]\+' | head -n 4 | tr '\n' ' ')"
+echo "$((total - errors - failed - skipped)) passed, $((errors + failed)) failed, $skipped skipped"

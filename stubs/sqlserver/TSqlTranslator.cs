@@ -154,6 +154,13 @@ static class TSqlTranslator
                     i = m + 1; continue;
                 }
                 if (tk.Text.StartsWith('@')) { sb.Append(Param(tk.Text, c)); i++; continue; }
+                // A computed column COL AS (expr) of the schema (amounts): a stored generated column.
+                if (c.Split && tk.Is("AS") && p < b && t[p].Is("("))
+                {
+                    int m = Match(t, p);
+                    sb.Append("numeric GENERATED ALWAYS AS (").Append(Emit(t, p + 1, m, c)).Append(") STORED");
+                    i = m + 1; continue;
+                }
                 if (c.Ddl && (tk.Is("VARCHAR") || tk.Is("NVARCHAR")) && p + 2 < b && t[p].Is("(") && t[Skip(t, p + 1)].Is("MAX"))
                 { sb.Append("text"); i = Match(t, p) + 1; continue; }
                 if (c.Ddl && DdlTypes.TryGetValue(tk.Text, out var pg))

@@ -246,7 +246,7 @@ namespace MartPdaServer.Tests
                       "AMT_BUY", 8000, "AMT_CARD", 10000, "AMT_CASH", 0, "AMT_CASHRCP", 0, "AMT_CHECK", 0, "AMT_TRUST", 0, "AMT_GIFT", 0,
                       "AMT_OKC", 0, "AMT_TMONEY", 0, "DT_SALE", DateTime.Today.AddHours(10).ToString("yyyy-MM-dd HH:mm:ss"));
             Db.Insert("SL_SALE_D", "CD_STORE", "0001", "YMD_SALE", Today, "NO_POS", "01", "NO_RCP", "0001", "SEQ", 1, "DS_SALE", "0",
-                      "CD_GOODS", "G1", "AMT_SALE", 10000, "AMT_BUY", 8000);
+                      "CD_GOODS", "G1", "QTY_SALE", 2, "PR_SALE", 5000, "AMT_BUY", 8000);
             Goods("G1", "라면", "CD_CLASS", "0101");
             Db.Insert("MS_GOODS_CLASS", "CD_STORE", "0001", "CD_CLASS", "01", "NM_CLASS", "식품");
 
@@ -314,7 +314,7 @@ namespace MartPdaServer.Tests
             Db.Insert("SL_BUY_H", "CD_STORE", "0001", "YMD_BUY", "20261201", "NO_BUY", "0001", "DS_BUY", "0", "CD_TRDPL", "B01",
                       "AMT_DUTY", -1000, "AMT_TAX", -100, "DT_CHANGE", "2026-12-01 10:00:00", "NO_ACCT_REF", "000120261201001", "DS_STATUS", "B");
             Db.Insert("SL_BUY_D", "CD_STORE", "0001", "YMD_BUY", "20261201", "NO_BUY", "0001", "SEQ", 1, "CD_GOODS", "G1", "PR_BUY", 1100,
-                      "QTY_BUY", -2, "AMT_BUY", -2200, "PR_SALE", 1500);
+                      "QTY_BUY", -2, "AMT_DUTY", -2000, "AMT_TAX", -200, "PR_SALE", 1500);
             Db.Insert("SL_ORDER_H", "CD_STORE", "0001", "YMD_ORDER", "20261130", "NO_ORDER", "0003", "DS_ORDER", "0", "CD_TRDPL", "B01",
                       "AMT_ORDER", 1200, "NO_BUY_REF", "202612010001");
             Db.Insert("SL_ORDER_D", "CD_STORE", "0001", "YMD_ORDER", "20261130", "NO_ORDER", "0003", "CD_GOODS", "G1", "QTY_ORDER", 3, "PR_ORDER", 1100);
@@ -400,8 +400,8 @@ namespace MartPdaServer.Tests
         [Fact]
         public void CheckDupplicationBuySendsSlipsOfTheSameSupplierAndAmount()
         {
-            Db.Insert("SL_BUY_H", "CD_STORE", "0001", "YMD_BUY", "20261205", "NO_BUY", "0001", "CD_TRDPL", "B01", "AMT_BUY", 5000);
-            Db.Insert("SL_BUY_H", "CD_STORE", "0001", "YMD_BUY", "20261205", "NO_BUY", "0002", "CD_TRDPL", "B01", "AMT_BUY", 7000);
+            Db.Insert("SL_BUY_H", "CD_STORE", "0001", "YMD_BUY", "20261205", "NO_BUY", "0001", "CD_TRDPL", "B01", "AMT_DUTY", 4545, "AMT_TAX", 455);
+            Db.Insert("SL_BUY_H", "CD_STORE", "0001", "YMD_BUY", "20261205", "NO_BUY", "0002", "CD_TRDPL", "B01", "AMT_DUTY", 7000);
 
             List<string[]> rows = server.Download("[CHECK_DUPPLICATION_BUY]", "[YMD_BUY=20261205][CD_TRDPL=B01][AMT_BUY=5000]");
 

@@ -4,6 +4,7 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
+using System.Runtime.InteropServices;
 using System.Threading;
 
 namespace MartPdaServer.Tests
@@ -83,6 +84,36 @@ namespace MartPdaServer.Tests
         public static void PressEnter()
         {
             Run("xdotool", "key Return");
+        }
+
+        [StructLayout(LayoutKind.Sequential, Size = 192)]
+        struct XClientMessageEvent
+        {
+            public int type;
+            public IntPtr serial;
+            public int send_event;
+            public IntPtr display, window, message_type;
+            public int format;
+            public IntPtr data0;
+        }
+
+        [DllImport("libX11.so.6")] static extern IntPtr XOpenDisplay(string name);
+        [DllImport("libX11.so.6")] static extern IntPtr XInternAtom(IntPtr display, string name, bool onlyIfExists);
+        [DllImport("libX11.so.6")] static extern int XSendEvent(IntPtr display, IntPtr window, bool propagate, IntPtr mask, ref XClientMessageEvent message);
+        [DllImport("libX11.so.6")] static extern int XCloseDisplay(IntPtr display);
+
+        /// <summary>Asks the window named windowName to close, as a window manager's close button does.</summary>
+        public static void Close(string windowName)
+        {
+            IntPtr display = XOpenDisplay(Environment.GetEnvironmentVariable("DISPLAY") ?? ":99");
+            XClientMessageEvent message = new XClientMessageEvent();
+            message.type = 33;
+            message.window = new IntPtr(long.Parse(Run("xdotool", "search --name \"^" + windowName + "$\"").Split('\n')[0]));
+            message.message_type = XInternAtom(display, "WM_PROTOCOLS", false);
+            message.format = 32;
+            message.data0 = XInternAtom(display, "WM_DELETE_WINDOW", false);
+            XSendEvent(display, message.window, false, IntPtr.Zero, ref message);
+            XCloseDisplay(display);
         }
 
         public static string Run(string fileName, string arguments)

@@ -25,7 +25,7 @@ namespace MartPdaServer.Tests
         }
 
         [Fact]
-        public void MainWindowHoldsOneListeningWindowPerConfiguredTerminal()
+        public void MainWindowHoldsOneListeningWindowPerTerminalAndClosingItStopsThem()
         {
             int port2 = ProgramRun.FreePort(), port3 = ProgramRun.FreePort();
             using (ProgramRun run = new ProgramRun("MART_PDA_SERVER.exe", Config(Section("02", "0001", port2), Section("03", "0001", port3))))
@@ -36,6 +36,12 @@ namespace MartPdaServer.Tests
                 string windows = ProgramRun.Windows();
                 foreach (string name in new[] { "MART PDA SERVER", "PDA #02", "PDA #03", port2.ToString(), port3.ToString(), "02", "03" })
                     Assert.Contains("\"" + name + "\"", windows);
+
+                ProgramRun.Close("MART PDA SERVER");
+                Assert.True(ProgramRun.WaitFor(() => !run.IsRunning("MART_PDA_SERVER.exe")));
+                Assert.False(ProgramRun.Listening(port2) || ProgramRun.Listening(port3));
+                Assert.Contains("서버종료", run.Log("02"));
+                Assert.Contains("서버종료", run.Log("03"));
             }
         }
 

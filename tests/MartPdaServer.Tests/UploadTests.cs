@@ -171,20 +171,22 @@ namespace MartPdaServer.Tests
         [Fact]
         public void SaleStoresSlipsWithReceiptNumbersLinesVisitsAndSaleHistory()
         {
+            string today = DateTime.Now.ToString("yyyyMMdd");
             Db.Insert("MS_MEMBER", "CD_STORE", "0001", "CD_MEMBER", "1234567890", "NM_MEMBER", "홍길동", "CNT_VISIT", 4, "AMT_SALE", 10000);
-            Db.Insert("SL_SALE_H", "CD_STORE", "0001", "YMD_SALE", "20261205", "NO_POS", "01", "NO_RCP", "0001", "AMT_SALE", 1);
+            Db.Insert("SL_SALE_H", "CD_STORE", "0001", "YMD_SALE", today, "NO_POS", "01", "NO_RCP", "0001", "AMT_SALE", 1);
+            Goods("G1");
 
             using (Terminal terminal = new Terminal(server.Port))
             {
-                Upload(terminal, "[SALE_H]", SaleHeader("20261205", "1", "0", "1234567890"), SaleHeader("20261205", "2", "S", "S00001"));
-                Assert.Equal("[SALE_D]2", Upload(terminal, "[SALE_D]", SaleLine("20261205", "1", "0"), SaleLine("20261205", "2", "S")));
+                Upload(terminal, "[SALE_H]", SaleHeader(today, "1", "0", "1234567890"), SaleHeader(today, "2", "S", "S00001"));
+                Assert.Equal("[SALE_D]2", Upload(terminal, "[SALE_D]", SaleLine(today, "1", "0"), SaleLine(today, "2", "S")));
             }
 
             DataRow member = Row("SELECT * FROM SL_SALE_H WHERE NO_RCP = '0002'"), customer = Row("SELECT * FROM SL_SALE_H WHERE NO_RCP = '0003'");
             Assert.Equal(new object[] { "1234567890", "S1", "" }, new[] { member["CD_MEMBER"], member["CD_SAWON"], member["CD_TRDPL_SALE"] });
             Assert.Equal(new[] { 3000m, 2000m, 1000m, 2000m, 0m, 2700m, 300m },
                          new[] { "AMT_SALE", "AMT_BUY", "AMT_CASH", "AMT_CARD", "AMT_GIFT", "AMT_DUTY", "AMT_TAX" }.Select(c => Number(member[c])));
-            Assert.Equal(new DateTime(2026, 12, 5, 10, 30, 0), member["DT_SALE"]);
+            Assert.Equal(DateTime.Today.AddHours(10).AddMinutes(30), member["DT_SALE"]);
             Assert.Equal("S00001", customer["CD_TRDPL_SALE"]);
             DataTable lines = Db.Query("SELECT * FROM SL_SALE_D ORDER BY NO_RCP");
             Assert.Equal(new object[] { "0002", "0003" }, lines.Rows.Cast<DataRow>().Select(r => r["NO_RCP"]));
@@ -192,9 +194,10 @@ namespace MartPdaServer.Tests
             Assert.Equal(new[] { 2m, 1500m, 273m }, new[] { Number(lines.Rows[0]["QTY_SALE"]), Number(lines.Rows[0]["PR_SALE"]), Number(lines.Rows[0]["AMT_VAT"]) });
             DataRow visit = Row("SELECT * FROM MS_MEMBER");
             Assert.Equal(new[] { 5m, 13000m }, new[] { Number(visit["CNT_VISIT"]), Number(visit["AMT_SALE"]) });
-            Assert.Equal("20261205", visit["YMD_VISIT"]);
+            Assert.Equal(today, visit["YMD_VISIT"]);
             DataRow history = Row("SELECT * FROM MS_GOODS_TRD");
-            Assert.Equal(new object[] { "S00001", "G1", "20261205", "0003" }, new[] { history["CD_TRDPL"], history["CD_GOODS"], history["YMD_SALE"], history["NO_SALE_RCP"] });
+            Assert.Equal(new object[] { "S00001", "G1", today, "0003" }, new[] { history["CD_TRDPL"], history["CD_GOODS"], history["YMD_SALE"], history["NO_SALE_RCP"] });
+            Assert.Equal(6000m, Number(server.Download("[QUICK_REPORT]").Single(r => r[0] == "02")[3]));
         }
 
         [Fact]
