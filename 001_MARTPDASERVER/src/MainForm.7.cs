@@ -547,13 +547,13 @@ namespace MART_PDA_SERVER
 		}
 		#endregion
 
-		private delegate void listDataTableCallback(System.Data.DataRow dRow);
+		private delegate void listDataTableCallback();
 
 		//================================================================================
 	    // listDataTable
 	    // Grid에 들어갈 DataSource 전송.
 	    //================================================================================
-		private void setListDataTable(System.Data.DataRow dRow)
+		private void setListDataTable()
 		{
 			try
 			{
@@ -564,18 +564,10 @@ namespace MART_PDA_SERVER
 					listDataTableCallback x_listDataTableCallback = new listDataTableCallback(this.setListDataTable);
 					// Invoke blocks the calling thread until the UI thread runs the delegate. If
 					// the UI thread is waiting on this thread, both stop.
-					this.Invoke(x_listDataTableCallback, new object[]{ dRow });
+					this.Invoke(x_listDataTableCallback, new object[]{});
 				}
 				else
 				{
-					listDataTable.Rows.Add(dRow);
-
-					// The grid keeps at most 20 rows. Once a row is added past that, the oldest is
-					// dropped.
-					if(listDataTable.Rows.Count > 20)
-					{
-						listDataTable.Rows[0].Delete();
-					}
 					dataGridView.Invalidate();
 				}
 			}
@@ -602,7 +594,15 @@ namespace MART_PDA_SERVER
 					dRow["pdaNo"] = pdaNo;
 					dRow["message"] = message;
 
-				    setListDataTable(dRow);
+					listDataTable.Rows.Add(dRow);
+
+					// The grid keeps at most 20 rows. Once a row is added past that, the oldest is
+					// dropped.
+					if(listDataTable.Rows.Count > 20)
+					{
+						listDataTable.Rows[0].Delete();
+					}
+				    setListDataTable();
 				}
 
                 // 로그파일 생성.
