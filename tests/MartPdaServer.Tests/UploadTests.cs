@@ -235,20 +235,32 @@ namespace MartPdaServer.Tests
         }
 
         [Fact]
-        public void BoxGoodsSpcAndBarcodeStoreTheirRows()
+        public void BoxGoodsLinksTheBoxToItsGoods()
         {
             Goods("BOX1");
 
             Upload("[BOXGOODS]", new[] { "0001", "BOX1", "라면박스", "G1", "라면", "", "20", "S1", "202612051030" });
-            Upload("[SPC]", new[] { "0001", "0", "G1", "라면", "900", "S1", "202612051030", "02" });
-            Upload("[BARCODE]", new[] { "0001", "1", "003", "S1", "20261205", "G1", "라면", "2", "202612051030", "02" });
 
             DataRow box = Row("SELECT * FROM MS_GOODS");
             Assert.Equal(new object[] { "G1", "S1", "PDA" }, new[] { box["CD_GOODS_T"], box["CD_SAWON_CHG"], box["PRG_CHG"] });
             Assert.Equal(20m, Number(box["QTY_NEPUM"]));
+        }
+
+        [Fact]
+        public void SpcHoldsTheQuantityDiscountPrice()
+        {
+            Upload("[SPC]", new[] { "0001", "0", "G1", "라면", "900", "S1", "202612051030", "02" });
+
             DataRow spc = Row("SELECT * FROM MS_SPC_TEMP");
             Assert.Equal(new object[] { "0", "G1", "S1", "02" }, new[] { spc["DS_SPC"], spc["CD_GOODS"], spc["CD_SAWON"], spc["NO_DEVICE_CHG"] });
             Assert.Equal(900m, Number(spc["PR_SALE"]));
+        }
+
+        [Fact]
+        public void BarcodeStoresThePrintLine()
+        {
+            Upload("[BARCODE]", new[] { "0001", "1", "003", "S1", "20261205", "G1", "라면", "2", "202612051030", "02" });
+
             DataRow print = Row("SELECT * FROM MS_PRINT_TEMP");
             Assert.Equal(new object[] { "1", 3, "S1", "20261205", "G1", "02" }, new[] { print["DS_PRINT"], print["CD_TEMPLATE"], print["CD_SAWON"], print["YMD_INSERT"], print["CD_GOODS"], print["NO_DEVICE_CHG"] });
             Assert.Equal(2m, Number(print["QTY_PRINT"]));
