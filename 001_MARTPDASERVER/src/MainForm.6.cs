@@ -1640,9 +1640,10 @@ namespace MART_PDA_SERVER
             catch (Exception ee)
             {
                 // A failure at any step undoes every change in the upload, even on paths that
-                // closed the connection before throwing. The error is logged and rethrown, so no
+                // closed the connection before throwing (closing rolls back, and the finished
+                // transaction has no connection left). The error is logged and rethrown, so no
                 // success reply is sent.
-                tran.Rollback();
+                if (tran.Connection != null) tran.Rollback();
                 con.Close();
 
                 expression("전문" + gubun, noPda, "[업로드DB에러]" + ee.Message);

@@ -274,12 +274,14 @@ namespace MartPdaServer.Tests
                 string reply = Upload(terminal, "[INPUTGOODS]",
                     new[] { "0001", "G2", "새상품", "", "1000", "1500", "0.33", "0", "S1", "202612051030", "", "", "" },
                     new[] { "0001", "G3", "잘못", "", "천원", "1500", "0.33", "0", "S1", "202612051030", "", "", "" });
-                Assert.StartsWith("[ERROR]", reply);
+                Assert.StartsWith("[ERROR][INPUTGOODS]", reply);
+                Assert.Contains("천원", reply);
                 Assert.Equal("[NET_STEP]", terminal.Request(Terminal.Upload("[END]")));
             }
 
             Assert.Equal(0, Db.Query("SELECT * FROM MS_GOODS").Rows.Count);
             Assert.True(ProgramRun.WaitFor(() => server.Run.Log("02").Contains("[업로드]종료")));
+            Assert.Contains("[업로드DB에러][INPUTGOODS]", server.Run.Log("02"));
         }
     }
 }
