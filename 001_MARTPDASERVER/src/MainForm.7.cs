@@ -548,6 +548,7 @@ namespace MART_PDA_SERVER
 		#endregion
 
 		private delegate void listDataTableCallback();
+		private delegate void expressionCallback(string gubun, string pdaNo, string message);
 
 		//================================================================================
 	    // listDataTable
@@ -581,6 +582,12 @@ namespace MART_PDA_SERVER
 		{
 			try
 			{
+				// The grid's rows are added and dropped on the UI thread too, like its repaint.
+				if(viewGridCheckBox.Checked && this.InvokeRequired)
+				{
+					this.Invoke(new expressionCallback(this.expression), new object[]{gubun, pdaNo, message});
+					return;
+				}
 				string dateTime = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss");
 
 				// The grid is filled only while the view box is checked. The log file gets every
