@@ -230,7 +230,7 @@ CREATE TABLE MS_GOODS (
     QTY_SAFETY         NUMERIC(15,2) NULL,
     YN_DC              VARCHAR(20) NULL,
     YN_POINT           VARCHAR(20) NULL,
-    YN_USE             VARCHAR(20) NULL,
+    YN_USE             VARCHAR(20) NULL DEFAULT 'Y',
     YN_PRICEFIX        VARCHAR(20) NULL,
     YN_SALEEND         VARCHAR(20) NULL,
     CD_BOTTLE          VARCHAR(20) NULL,

@@ -487,11 +487,10 @@ namespace MART_PDA_SERVER
                     + "       AND (T1.CD_GOODS = @cdGoods OR @cdGoods = '')  "
                     + "     AND  T1.YN_USE   = 'Y'  "
                     + "  ";
-                // Online requests compare DT_CHANGE as a datetime. Other requests compare
-                // DT_CHANGE converted to text with the fixDateTime text, so the outcome depends on
-                // string ordering.
+                // Online requests compare DT_CHANGE as a datetime. Other requests compare the
+                // day of DT_CHANGE (yyyyMMdd) with the day of the START's fix time (yyyyMMddHHmm).
                 if (dsline == "[ONLINE]") sql = sql + "     AND  T1.DT_CHANGE >= CONVERT(DATETIME, @fixDateTime)  ";
-                else sql = sql + "     AND  CONVERT(VARCHAR(8), T1.DT_CHANGE, 120) >= @fixDateTime  ";
+                else sql = sql + "     AND  CONVERT(VARCHAR(8), T1.DT_CHANGE, 112) >= LEFT(@fixDateTime, 8)  ";
                 // Ordering by CD_GOODS is what lets the range list below give the first and last
                 // code of each block.
                 sql = sql + "ORDER BY  T1.CD_GOODS ASC   "

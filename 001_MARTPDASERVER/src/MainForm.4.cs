@@ -553,7 +553,7 @@ namespace MART_PDA_SERVER
                                                     AND T2.CD_GOODS IN (@cdGoods, @cdTrdpl, @cdClass)
                                   INNER JOIN 
                                         MS_GOODS T3 ON  T2.CD_STORE = T3.CD_STORE
-                                                   AND T2.CD_GOODS = T3.CD_GOODS
+                                                   AND T3.CD_GOODS = @cdGoods
                                   WHERE  T1.CD_STORE = @cdStore
                                      AND  @ymdBuy BETWEEN T1.DT_FROM_BUY AND T1.DT_TO_BUY
                           ) T1  ORDER BY  T1.DS_SPC ASC, T1.NO_SPC ASC   ";

@@ -549,6 +549,7 @@ namespace MART_PDA_SERVER
                                             con.Close();
                                             throw new Exception(gubun + "[SL_ACCT]DELETE" + subErrMsg);
                                         }
+                                        noAcctRef = "";
                                     }
                                 }
                                 else
@@ -1272,11 +1273,9 @@ namespace MART_PDA_SERVER
                             // Its value is the uploaded signature text.
                             cmdFields = new String[] { "cdStore", "ymdSale", "noPos", "noRcp", "dsSale", "amtSale", "amtBuy", "amtCash", "amtCashRcp", "amtCard", "amtTrust", "dcSpc", "dcGoods", "dcMember",
                                                        "dcReceipt", "dcCut", "amtDuty", "amtDutyFree", "amtTax", "amtBottle", "cdMember", "cdSawon", "dtSale", "dtChange", "cdTrdplSale", "trustSignImage:image"};
-                            // dcMember on the header is written without the return sign, unlike
-                            // the other amounts. dcCut is also unsigned on the detail line below.
                             cmdValues = new String[] { cdStoreLoc, ymdSaleLoc, noPosLoc, noRcp,
                                                         drs[0]["dsSale"].ToString(), addMinus + drs[0]["amtSale"].ToString(), addMinus + drs[0]["amtBuy"].ToString(), addMinus + drs[0]["amtCash"].ToString(), addMinus + drs[0]["amtCashRcp"].ToString(), addMinus + drs[0]["amtCard"].ToString(), addMinus + drs[0]["amtTrust"].ToString(), 
-                                                        addMinus + drs[0]["dcSpc"].ToString(), addMinus + drs[0]["dcGoods"].ToString(), drs[0]["dcMember"].ToString(), addMinus + drs[0]["dcReceipt"].ToString(), addMinus + drs[0]["dcCut"].ToString(), 
+                                                        addMinus + drs[0]["dcSpc"].ToString(), addMinus + drs[0]["dcGoods"].ToString(), addMinus + drs[0]["dcMember"].ToString(), addMinus + drs[0]["dcReceipt"].ToString(), addMinus + drs[0]["dcCut"].ToString(), 
                                                         addMinus + drs[0]["amtDuty"].ToString(), addMinus + drs[0]["amtDutyFree"].ToString(), addMinus + drs[0]["amtTax"].ToString(), addMinus + drs[0]["amtBottle"].ToString(), 
                                                         cdMbrships, drs[0]["cdSawon"].ToString(), drs[0]["dtSale"].ToString(), drs[0]["dtChange"].ToString(), cdMember2, drs[0]["signImage"].ToString()};
                             dbTools.DBExecuteSQLTrans(sql, cmdFields, cmdValues, con, tran, ref subErrCode, ref subErrMsg);
@@ -1390,7 +1389,7 @@ namespace MART_PDA_SERVER
                         // here.
                         cmdValues = new String[] { cdStoreLoc, ymdSaleLoc, noPosLoc, noRcp, dr["seq"].ToString(), dr["dsSale"].ToString(), dr["cdGoods"].ToString(),
                                                     addMinus + dr["qtySale"].ToString(), dr["prSale"].ToString(), addMinus + dr["amtBuy"].ToString(), addMinus + dr["dcSpc"].ToString(),
-                                                    addMinus + dr["dcGoods"].ToString(), addMinus + dr["dcMember"].ToString(), addMinus + dr["dcReceipt"].ToString(), dr["dcCut"].ToString(),
+                                                    addMinus + dr["dcGoods"].ToString(), addMinus + dr["dcMember"].ToString(), addMinus + dr["dcReceipt"].ToString(), addMinus + dr["dcCut"].ToString(),
                                                     dr["dsTax"].ToString(), addMinus + dr["amtVat"].ToString(), addMinus + dr["amtBottle"].ToString(), dr["cdPosition"].ToString(),
                                                     dr["noSpc"].ToString(), addMinus + dr["qtySpc"].ToString()};
 

@@ -282,6 +282,18 @@ namespace MartPdaServer.Tests
         }
 
         [Fact]
+        public void MsGoodsOfflineAfterStartSendsGoodsChangedSinceTheFixDay()
+        {
+            Goods("G1", "오늘", "DT_CHANGE", DateTime.Today.AddMinutes(30).ToString("yyyy-MM-dd HH:mm:ss"));
+            Goods("G2", "어제", "DT_CHANGE", DateTime.Today.AddMinutes(-30).ToString("yyyy-MM-dd HH:mm:ss"));
+
+            Assert.StartsWith("[DATETIME]", server.Request("[DOWNLOAD][START][NOPDA]02†" + Today + "0000"));
+            string[] row = server.Download("[MS_GOODS]", "[PDA_GUBUN=1][CD_GOODS=][CD_TRDPL=]").Single();
+
+            Assert.Equal("G1", row[1]);
+        }
+
+        [Fact]
         public void SilsaGoodsSendsStockOfTheOpenCountMonth()
         {
             Db.Insert("MS_STORE", "CD_STORE", "0001", "YMD_SILSA", "20261201");
@@ -386,15 +398,20 @@ namespace MartPdaServer.Tests
         }
 
         [Fact]
-        public void SearchSpcSendsThePromotionPriceOfTheGoods()
+        public void SearchSpcSendsThePromotionPriceOfTheGoodsOrOfItsClass()
         {
             Goods("G1", "라면", "PR_BUY", 1000, "PR_SALE", 1500);
+            Goods("G3", "우동", "CD_CLASS", "K1", "PR_BUY", 2000, "PR_SALE", 3000);
             Promotion("1", "0001", "29991231", "G1", "RT_BUY", 10, "RT_SALE", 20);
+            Promotion("1", "0002", "29991231", "K1", "RT_BUY", 10, "RT_SALE", 20);
 
             string[] row = server.Download("[SEARCH_SPC]", "[YMD_BUY=20261205][CD_GOODS=G1][CD_TRDPL=][CD_CLASS=]").Single();
+            string[] byClass = server.Download("[SEARCH_SPC]", "[YMD_BUY=20261205][CD_GOODS=G3][CD_TRDPL=][CD_CLASS=K1]").Single();
 
             Assert.Equal(new[] { "1", "0001" }, row.Take(2));
             Assert.Equal(new[] { 900m, 1200m }, new[] { Number(row[2]), Number(row[3]) });
+            Assert.Equal(new[] { "1", "0002" }, byClass.Take(2));
+            Assert.Equal(new[] { 1800m, 2400m }, new[] { Number(byClass[2]), Number(byClass[3]) });
         }
 
         [Fact]

@@ -23,10 +23,16 @@ namespace MartPdaServer.Tests
         /// </summary>
         static string Upload(Terminal terminal, string gubun, params string[][] rows)
         {
-            Assert.Equal(gubun + "0", terminal.Request(Terminal.Upload(gubun + "ROWCOUNT=" + rows.Length)));
+            return Upload(terminal, "", gubun, rows);
+        }
+
+        /// <summary>The same with line "[ONLINE]" in front of each frame, as the terminal sends an online upload.</summary>
+        static string Upload(Terminal terminal, string line, string gubun, params string[][] rows)
+        {
+            Assert.Equal(gubun + "0", terminal.Request(line + Terminal.Upload(gubun + "ROWCOUNT=" + rows.Length)));
             string reply = null;
             for (int i = 0; i < rows.Length; i += 20)
-                reply = terminal.Request(Terminal.Upload(gubun + string.Join("‡", rows.Skip(i).Take(20).Select(r => string.Join("†", r)))));
+                reply = terminal.Request(line + Terminal.Upload(gubun + string.Join("‡", rows.Skip(i).Take(20).Select(r => string.Join("†", r)))));
             return reply;
         }
 
@@ -67,6 +73,7 @@ namespace MartPdaServer.Tests
             Assert.Equal(new DateTime(2026, 12, 5, 10, 30, 0), added["DT_CHANGE"]);
             Assert.Equal("옛이름", Row("SELECT NM_GOODS FROM MS_GOODS WHERE CD_GOODS = 'G1'")[0]);
             Assert.True(ProgramRun.WaitFor(() => server.Run.Log("02").Contains("중복신규상품SKIP")));
+            Assert.Equal("새상품", server.Download("[MS_GOODS]", "[PDA_GUBUN=1][CD_GOODS=G2][CD_TRDPL=]", "[ONLINE]").Single()[2]);
         }
 
         [Fact]
@@ -155,6 +162,32 @@ namespace MartPdaServer.Tests
             Assert.Equal(new object[] { "B01", "G1", "20261205", "0002" }, new[] { history["CD_TRDPL"], history["CD_GOODS"], history["YMD_BUY"], history["NO_BUY_RCP"] });
         }
 
+        [Fact]
+        public void OnlineEditWithoutCashDropsTheAccountEntryAndANextEditWithCashAddsOne()
+        {
+            Goods("G1");
+            Db.Insert("MS_CODE", "CD_STORE", "0001", "CD_KIND", "11", "CD_CODE", "07", "NM_CODE3", "3");
+            Db.Insert("SL_BUY_H", "CD_STORE", "0001", "YMD_BUY", "20261205", "NO_BUY", "0001", "CD_TRDPL", "B01", "AMT_CASH", 1100, "NO_ACCT_REF", "000120261205001");
+            Db.Insert("SL_ACCT", "CD_STORE", "0001", "YMD_OCCUR", "20261205", "NO_ACCT", "001", "CD_ACCT", "07", "AMT_OUT", 1100);
+
+            foreach (string amtCash in new[] { "0", "5000" })
+            {
+                string[] header = BuyHeader("20261205");
+                header[11] = amtCash;
+                using (Terminal terminal = new Terminal(server.Port))
+                {
+                    Assert.Equal("[BUY_H]1", Upload(terminal, "[ONLINE]", "[BUY_H]", header));
+                    Assert.Equal("[BUY_D]1", Upload(terminal, "[ONLINE]", "[BUY_D]", BuyLine("20261205")));
+                }
+                if (amtCash == "0") Assert.Equal(0, Db.Query("SELECT * FROM SL_ACCT").Rows.Count);
+            }
+
+            DataRow slip = Row("SELECT * FROM SL_BUY_H"), account = Row("SELECT * FROM SL_ACCT");
+            Assert.Equal(5000m, Number(slip["AMT_CASH"]));
+            Assert.Equal(5000m, Number(account["AMT_OUT"]));
+            Assert.Equal((string)account["CD_STORE"] + account["YMD_OCCUR"] + account["NO_ACCT"], slip["NO_ACCT_REF"]);
+        }
+
         static string[] SaleHeader(string ymdSale, string noSeq, string dsSale, string cdMember)
         {
             return new[] { "0001", ymdSale, "01", noSeq, dsSale, "3000", "2000", "1000", "0", "2000", "0", "0", "0", "0", "0", "0", "0",
@@ -198,6 +231,23 @@ namespace MartPdaServer.Tests
             DataRow history = Row("SELECT * FROM MS_GOODS_TRD");
             Assert.Equal(new object[] { "S00001", "G1", today, "0003" }, new[] { history["CD_TRDPL"], history["CD_GOODS"], history["YMD_SALE"], history["NO_SALE_RCP"] });
             Assert.Equal(6000m, Number(server.Download("[QUICK_REPORT]").Single(r => r[0] == "02")[3]));
+        }
+
+        [Fact]
+        public void ReturnedSaleStoresEveryAmountNegative()
+        {
+            string[] header = SaleHeader("20261205", "1", "B", ""), line = SaleLine("20261205", "1", "B");
+            header[13] = header[14] = line[18] = line[20] = "100";
+
+            using (Terminal terminal = new Terminal(server.Port))
+            {
+                Upload(terminal, "[SALE_H]", header);
+                Assert.Equal("[SALE_D]1", Upload(terminal, "[SALE_D]", line));
+            }
+
+            DataRow slip = Row("SELECT * FROM SL_SALE_H"), sold = Row("SELECT * FROM SL_SALE_D");
+            Assert.Equal(new[] { -3000m, -100m, -100m }, new[] { "AMT_SALE", "DC_MEMBER", "DC_CUT" }.Select(c => Number(slip[c])));
+            Assert.Equal(new[] { -2m, -100m, -100m, -2800m }, new[] { "QTY_SALE", "DC_MEMBER", "DC_CUT", "AMT_SALE" }.Select(c => Number(sold[c])));
         }
 
         [Fact]
