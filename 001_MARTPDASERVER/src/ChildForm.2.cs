@@ -29,7 +29,15 @@ namespace MART_PDA_SERVER
                     if (acceptSocket.Connected == false) continue;
 
                     byte[] buffer = new byte[8192];
-                    if (acceptSocket.Receive(buffer, buffer.Length, 0) > 0)
+                    int length = acceptSocket.Receive(buffer, buffer.Length, 0);
+                    // 8192바이트를 넘는 업로드 전문은 나뉘어 오므로, 끝 패리티가 올 때까지 1초 안에 오는 다음 조각을 이어 받는다.
+                    while (Encoding.Unicode.GetString(buffer, 0, length).IndexOf("[UPLOAD]") >= 0 && !Encoding.Unicode.GetString(buffer, 0, length).EndsWith(parityStringEnd, StringComparison.Ordinal)
+                           && acceptSocket.Poll(1000000, SelectMode.SelectRead) && acceptSocket.Available > 0)
+                    {
+                        Array.Resize(ref buffer, length + acceptSocket.Available);
+                        length += acceptSocket.Receive(buffer, length, buffer.Length - length, 0);
+                    }
+                    if (length > 0)
                     {
                         string S = null;
                         string M = "";

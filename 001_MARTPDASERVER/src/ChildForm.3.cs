@@ -63,7 +63,7 @@ namespace MART_PDA_SERVER
                 if (TCPListnerAcceptSocket.Connected)
                 {
                     // 오류메시지가 있으면 전송
-                    if (tempError != "") tempError = "[TEMPERROR]" + tempError;
+                    if (tempError != "" && !tempError.StartsWith("[TEMPERROR]")) tempError = "[TEMPERROR]" + tempError;
 
                     // The error text is appended after parityStringEnd, outside the frame, so the
                     // receiver must read past the end marker to find "[TEMPERROR]".
@@ -94,8 +94,8 @@ namespace MART_PDA_SERVER
             string msg = "";
             try
             {
-                // An empty cdKind means all five allowed kinds; the PN rows come from active print
-                // templates and are padded with empty columns because both halves of UNION ALL
+                // An empty cdKind means all five allowed kinds and PN; the PN rows come from active
+                // print templates and are padded with empty columns because both halves of UNION ALL
                 // must return the same 34 columns in the same order.
                 msg = @"
   SELECT  CD_STORE           ,CD_KIND           ,CD_CODE           ,NM_CODE1           ,NM_CODE2           ,NM_CODE3           ,NM_CODE4           ,NM_CODE5           ,NM_CODE6           ,NM_CODE7           ,NM_CODE8           ,NM_CODE9           ,NM_CODE10           ,NM_CODE11           ,NM_CODE12           ,NM_CODE13           ,NM_CODE14           ,NM_CODE15           ,NM_CODE16           ,NM_CODE17           ,NM_CODE18           ,NM_CODE19           ,NM_CODE20           ,NM_CODE21           ,NM_CODE22           ,NM_CODE23           ,NM_CODE24           ,NM_CODE25           ,NM_CODE26           ,NM_CODE27           ,NM_CODE28           ,NM_CODE29           ,NM_CODE30           ,DS_STATUS
@@ -140,7 +140,7 @@ namespace MART_PDA_SERVER
           ,'0' AS DS_STATUS
       FROM  MS_PRINT_H T1
     WHERE  T1.CD_STORE = @cdStore
-      AND (T1.CD_STORE = @cdStore OR @cdKind = '')
+      AND (@cdKind = 'PN' OR @cdKind = '')
       AND  T1.YN_USE = 'Y'
 
  ORDER BY  CD_STORE ASC, CD_KIND ASC, CD_CODE ASC
@@ -599,7 +599,7 @@ ORDER BY T1.CD_STORE, T1.YMD_ORDER, T1.NO_ORDER";
             {
                 // The T4 join is outer so goods without a linked bottle still appear, with
                 // PR_BOTTLE NULL, which is sent as an empty field; the inner joins drop lines
-                // whose goods or partner row is missing.
+                // whose goods or partner row is missing, and only supplier partners are kept.
                 msg = @"
   SELECT  T2.CD_STORE
            ,T2.YMD_ORDER
@@ -641,6 +641,7 @@ ORDER BY T1.CD_STORE, T1.YMD_ORDER, T1.NO_ORDER";
      AND (T2.CD_GOODS  = @cdGoods  OR @cdGoods  = '')
      AND (T1.DS_ORDER = '0') 
      AND (T1.NO_BUY_REF IS NULL  OR  T1.NO_BUY_REF = '')
+     AND  T5.DS_TRDPL = 'B'
   ORDER BY T1.CD_STORE, T1.YMD_ORDER, T1.NO_ORDER
 ";
                 string err = "";

@@ -215,7 +215,7 @@ namespace MART_PDA_SERVER
                     + "           ''"
                     + "     FROM (SELECT  LEFT(ISNULL(T2.CD_CLASS,''),2) AS CD_CLASS,"
                     + "                    CONVERT(VARCHAR,SUM(ISNULL(T1.AMT_SALE,0))) AS AMT_SALE,"
-                    + "                   CASE WHEN  SUM(ISNULL(AMT_SALE,1)) = 0 THEN "
+                    + "                   CASE WHEN  SUM(ISNULL(AMT_SALE,0)) = 0 THEN "
                     + "                     '0'"
                     + "                   ELSE "
                     + "                      CONVERT(VARCHAR,CONVERT(NUMERIC(12,2),ROUND(((SUM(ISNULL(AMT_SALE,0)) - SUM(ISNULL(AMT_BUY,0))) / SUM(ISNULL(AMT_SALE,0))) * 100, 2)))"
@@ -511,7 +511,7 @@ namespace MART_PDA_SERVER
                 if (dsline == "[ONLINE]")
                     sql = sql + "     AND  T1.DT_CHANGE >= CONVERT(DATETIME, @fixDateTime)  ";
                 else
-                    sql = sql + "     AND  CONVERT(VARCHAR(8), T1.DT_CHANGE, 120) >= @fixDateTime  ";
+                    sql = sql + "     AND  CONVERT(VARCHAR(19), T1.DT_CHANGE, 120) >= @fixDateTime  ";
 
                 // Sorting by CD_GOODS is required: the page ranges built below take their first
                 // and last codes from row positions.

@@ -251,7 +251,7 @@ namespace MART_PDA_SERVER
                 sSql = " " +
                     "SELECT  T1.CD_STORE,                           " +
                     "        T1.YMD_BUY,                            " +
-                    "        T1.NO_BUY AS SEQ,                  " +
+                    "        T1.SEQ,                  " +
                     "        T1.CD_GOODS,                             " +
                     "        T2.NM_GOODS,                             " +
                     "        T1.PR_BUY,                             " +
@@ -290,7 +290,7 @@ namespace MART_PDA_SERVER
                     "        SL_ORDER_D T5  ON   T4.CD_STORE  = T5.CD_STORE   " +
                     "                       AND  T4.YMD_ORDER = T5.YMD_ORDER  " +
                     "                       AND  T4.NO_ORDER  = T5.NO_ORDER  " +
-                    "                       AND  T4.CD_GOODS  = T5.CD_GOODS  " +
+                    "                       AND  T1.CD_GOODS  = T5.CD_GOODS  " +
                     "  WHERE  T1.CD_STORE = @cdStore          " +
                     "    AND  T1.YMD_BUY  = @ymdBuy           " +
                     "    AND  T1.NO_BUY   = @noBuy           " +
@@ -369,9 +369,8 @@ namespace MART_PDA_SERVER
             
             if (sTransType != "0000")
             {
-                // This closes the reader only when it is already closed. When the reader is still
-                // open, this line does nothing.
-                if (reader.IsClosed) reader.Close();
+                // A reader that is still open is closed; on this error the helper has returned none.
+                if (reader != null && !reader.IsClosed) reader.Close();
                 sqlConn.Close();
 
                 throw new Exception(gubun + sMsg);
@@ -392,8 +391,8 @@ namespace MART_PDA_SERVER
                 // NO_ACCT_REF holds the store code, the occurrence date and the account number
                 // joined together. That is why the match is made on the same concatenation.
                 sSql = " " +
-                    "  DELETE  FROM SL_ACCT T1 " +
-                    "   WHERE  T1.CD_STORE + T1.YMD_OCCUR + T1.NO_ACCT = @noAcctRef " +
+                    "  DELETE  FROM SL_ACCT " +
+                    "   WHERE  CD_STORE + YMD_OCCUR + NO_ACCT = @noAcctRef " +
                     "";
 
                 // 배열 선언
@@ -555,8 +554,7 @@ namespace MART_PDA_SERVER
             {
                 // Returns at most one special, chosen by the lowest DS_SPC and then the lowest
                 // NO_SPC. This is the same precedence the order line download uses. The discount
-                // base comes from the goods whose code matched, so a class or supplier match joins
-                // MS_GOODS on that code.
+                // base comes from the requested goods, also for a class or supplier match.
                 sSql = " " +
                     "  SELECT  TOP 1 T1.*                     " +
                     "    FROM (SELECT  T1.DS_SPC,          " +
@@ -578,7 +576,7 @@ namespace MART_PDA_SERVER
                     "                              AND T2.CD_GOODS IN (@cdGoods, @cdTrdpl, @cdClass) " +
                     "                  INNER JOIN                  " +
                     "                  MS_GOODS T3 ON  T2.CD_STORE = T3.CD_STORE " +
-                    "                              AND T2.CD_GOODS = T3.CD_GOODS " +
+                    "                              AND T3.CD_GOODS = @cdGoods " +
                     "           WHERE  T1.CD_STORE = @cdStore     " +
                     "              AND  @ymdBuy BETWEEN T1.DT_FROM_BUY AND T1.DT_TO_BUY " +
                     "          ) T1  " +

@@ -471,6 +471,7 @@ namespace MART_PDA_SERVER
                                             sqlCon.Close();
                                             throw new Exception(gubun + "[SL_ACCT]DELETE" + msg);
                                         }
+                                        tempNoAcctRef = "";
                                     }
                                 }
                                 else
@@ -1105,10 +1106,8 @@ namespace MART_PDA_SERVER
                             throw new Exception(gubun + msg);
                         }
 
-                        // The trade history is written only when msTemp1 has length 6. msTemp1 is
-                        // assigned only for 10-character codes, so this condition as written never
-                        // passes.
-                        if (rows["dsSale"].ToString() == "S" && msTemp1.Length == 6) //판매가 S[판매일때만], 지류회원카드일경우[지류만 거래실적입력]
+                        // The trade history is written only for a 6-character (paper) member code.
+                        if (rows["dsSale"].ToString() == "S" && masCdTrdpl.Length == 6) //판매가 S[판매일때만], 지류회원카드일경우[지류만 거래실적입력]
                         {
                             msql = "  SELECT  T1.YMD_SALE,"
                                + "           T1.PR_SALE,"
@@ -1305,7 +1304,7 @@ namespace MART_PDA_SERVER
             {
                 // Any exception thrown in the loop, including those from the helper checks, lands
                 // here. It undoes all rows of this upload, logs the message, and rethrows.
-                sqlTran.Rollback();
+                if (sqlTran.Connection != null) sqlTran.Rollback();
                 sqlCon.Close();
                 expression("전문" + gubun, noPda, "[업로드DB에러]" + ex.Message);
                 throw new Exception(ex.Message);

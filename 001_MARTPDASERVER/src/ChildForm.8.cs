@@ -10,6 +10,7 @@ namespace MART_PDA_SERVER
 	public partial class ChildForm : Form
 	{
 		private delegate void listDataTableCallback();
+		private delegate void expressionCallback(string gubun, string pdaNo, string message);
 
 
 		/// <summary>
@@ -197,6 +198,12 @@ namespace MART_PDA_SERVER
 		{
 			try
 			{
+				// The grid's rows are added and dropped on the UI thread too, like its repaint.
+				if (viewGridCheckBox.Checked && InvokeRequired)
+				{
+					Invoke(new expressionCallback(this.expression), new object[] { gubun, pdaNo, message });
+					return;
+				}
 				//일시 표현.
 				string dateTime = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss");
 
@@ -252,7 +259,7 @@ namespace MART_PDA_SERVER
 		private void endSocket()
 		{
 			// The accepted socket is closed before the listener is stopped.
-			if (TCPListnerAcceptSocket != null && TCPListnerAcceptSocket.Connected)
+			if (TCPListnerAcceptSocket != null)
 			{
 				TCPListnerAcceptSocket.Close();
 			}

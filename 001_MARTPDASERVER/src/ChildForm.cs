@@ -1,6 +1,7 @@
 using System;
 using System.Windows.Forms;
 using System.Net.Sockets;
+using System.Threading;
 using System.Data;
 using System.Data.SqlClient;
 using System.Runtime.InteropServices;
@@ -112,7 +113,7 @@ namespace MART_PDA_SERVER
                 return;
             }
 
-            WaitingFromClientConnect();
+            new Thread(new ThreadStart(WaitingFromClientConnect)).Start();
 
             // 로그기록
             expression("서버시작", "서버", " [상점코드]" + cdStore + " [포트]" + port + " [현IP]" + basicModul.localIP()
@@ -125,10 +126,16 @@ namespace MART_PDA_SERVER
 
         public void WaitingFromClientConnect()
         {
-            // AcceptSocket blocks the calling thread, the UI thread when reached from a click,
-            // until one terminal connects; the window does not respond until then, and only that
-            // first connection is accepted.
-            TCPListnerAcceptSocket = ServerTCPListner.AcceptSocket();
+            // Runs on its own thread, so the window stays responsive while AcceptSocket waits;
+            // only the first connection is accepted. Closing the window stops the listener, which
+            // ends a wait that is still open.
+            try
+            {
+                TCPListnerAcceptSocket = ServerTCPListner.AcceptSocket();
+            }
+            catch
+            {
+            }
         }
     }
 }

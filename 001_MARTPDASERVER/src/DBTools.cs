@@ -151,9 +151,9 @@ namespace MART_PDA_SERVER
             DataTable dataTable = DBExecuteStoredProcedureDataTable(connectString, storedProcedureName, parameterName, ref parameterValue, parameterDirection, parameterType, tableName, ref returnCode, ref returnValue);
 
             DataSet DataSet = new DataSet();
-            // If the inner call fails, dataTable can be null, and adding null to Tables throws
-            // here instead of returning the error code.
-            DataSet.Tables.Add(dataTable);
+            // If the connection fails, dataTable is null and the DataSet goes back empty with the
+            // error code.
+            if (dataTable != null) DataSet.Tables.Add(dataTable);
             return DataSet;
         }
         public DataSet DBExecuteStoredProcedure(string connectString,
@@ -166,10 +166,9 @@ namespace MART_PDA_SERVER
                                                  ref string returnCode,
                                                  ref string returnValue)
         {
-            // The cast needs every ItemArray element to be a string; a row holding any other type
-            // throws InvalidCastException.
-            string[] parameterName = (string[])parameterNameDataRow.ItemArray;
-            string[] parameterValue = (string[])parameterValueDataRow.ItemArray;
+            // Every ItemArray element is taken as its string form (DBNull as "").
+            string[] parameterName = Array.ConvertAll(parameterNameDataRow.ItemArray, Convert.ToString);
+            string[] parameterValue = Array.ConvertAll(parameterValueDataRow.ItemArray, Convert.ToString);
 
             DataTable dataTable = DBExecuteStoredProcedureDataTable(connectString, storedProcedureName, parameterName, ref parameterValue, parameterDirection, parameterType, tableName, ref returnCode, ref returnValue);
 
@@ -178,7 +177,7 @@ namespace MART_PDA_SERVER
             parameterValueDataRow.ItemArray = parameterValue;
 
             DataSet DataSet = new DataSet();
-            DataSet.Tables.Add(dataTable);
+            if (dataTable != null) DataSet.Tables.Add(dataTable);
 
             return DataSet;
         }
@@ -200,7 +199,7 @@ namespace MART_PDA_SERVER
                                                                      ref returnCode, ref returnValue);
 
             DataSet DataSet = new DataSet();
-            DataSet.Tables.Add(dataTable);
+            if (dataTable != null) DataSet.Tables.Add(dataTable);
 
             return DataSet;
         }
@@ -239,8 +238,8 @@ namespace MART_PDA_SERVER
                                                                ref string returnCode,
                                                                ref string returnValue)
         {
-            string[] parameterName = (string[])parameterNameDataRow.ItemArray;
-            string[] parameterValue = (string[])parameterValueDataRow.ItemArray;
+            string[] parameterName = Array.ConvertAll(parameterNameDataRow.ItemArray, Convert.ToString);
+            string[] parameterValue = Array.ConvertAll(parameterValueDataRow.ItemArray, Convert.ToString);
 
             DataTable dataTable = DBExecuteStoredProcedureDataTable(connectString,
                                                                     storedProcedureName, parameterName, ref parameterValue,
@@ -296,9 +295,8 @@ namespace MART_PDA_SERVER
                     sqlCommand1.Parameters.Add(parameterName[i],
                                                 parameterType[i],
                                                 iparameterLength);
-                    // An empty string is sent as DBNull.Value.ToString(), which is itself an empty
-                    // string, not a database NULL.
-                    sqlCommand1.Parameters[parameterName[i]].Value = (parameterValue[i] == "" ? DBNull.Value.ToString() : parameterValue[i]);
+                    // An empty string is sent as a database NULL.
+                    sqlCommand1.Parameters[parameterName[i]].Value = (parameterValue[i] == "" ? (object)DBNull.Value : parameterValue[i]);
                     sqlCommand1.Parameters[parameterName[i]].Direction = parameterDirection[i];
                 }
                 dataAdapter.SelectCommand = sqlCommand1;
@@ -333,7 +331,7 @@ namespace MART_PDA_SERVER
             DataSet DataSet = new DataSet();
             DataTable dataTable = DBExecuteSQLDataTable(connectString, SQL, parameterName, parameterValue, tableName, ref returnCode, ref returnValue);
 
-            DataSet.Tables.Add(dataTable);
+            if (dataTable != null) DataSet.Tables.Add(dataTable);
             return DataSet;
         }
 

@@ -199,7 +199,7 @@ namespace MART_PDA_SERVER
                     + "          ''"
                     + "    FROM (SELECT  LEFT(ISNULL(T2.CD_CLASS,''),2) AS CD_CLASS,"
                     + "                   CONVERT(VARCHAR,SUM(ISNULL(T1.AMT_SALE,0))) AS AMT_SALE,"
-                    + "                  CASE WHEN  SUM(ISNULL(AMT_SALE,1)) = 0 THEN "
+                    + "                  CASE WHEN  SUM(ISNULL(AMT_SALE,0)) = 0 THEN "
                     + "                    '0'"
                     + "                  ELSE "
                     + "                     CONVERT(VARCHAR,CONVERT(NUMERIC(12,2),ROUND(((SUM(ISNULL(AMT_SALE,0)) - SUM(ISNULL(AMT_BUY,0))) / SUM(ISNULL(AMT_SALE,0))) * 100, 2)))"
@@ -315,7 +315,7 @@ namespace MART_PDA_SERVER
 
                 if (returnCode != "0000")
                 {
-                    if (dr.IsClosed) dr.Close();
+                    if (dr != null && !dr.IsClosed) dr.Close();
                     conn.Close();
 
                     throw new Exception(returnMsg);

@@ -254,7 +254,7 @@ namespace MART_PDA_SERVER
                 // DS_TAX '0' keeps the price as is.
                 query = @"SELECT T1.CD_STORE, 
                                  T1.YMD_BUY, 
-                                 T1.NO_BUY AS SEQ, 
+                                 T1.SEQ, 
                                  T1.CD_GOODS, 
                                  T2.NM_GOODS, 
                                  T1.PR_BUY,
@@ -392,8 +392,8 @@ namespace MART_PDA_SERVER
                 // All statements from here to the commit share one connection and transaction, so
                 // either the accounting entry, the order link and both receipt tables are all
                 // removed, or none are.
-                query = @"DELETE  FROM SL_ACCT T1
-                           WHERE  T1.CD_STORE + T1.YMD_OCCUR + T1.NO_ACCT = @noAcctRef ";
+                query = @"DELETE  FROM SL_ACCT
+                           WHERE  CD_STORE + YMD_OCCUR + NO_ACCT = @noAcctRef ";
 
                 sqlParamId = new string[] { "noAcctRef" };
                 sqlParamVlaue = new string[] { noAcctRef };

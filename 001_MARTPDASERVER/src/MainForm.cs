@@ -171,8 +171,8 @@ namespace MART_PDA_SERVER
 				else 
 					ConnectedSockedCount = (long)1;				
 
-				// When every slot is taken, the accepted socket is not stored and gets no worker
-				// thread.
+				// When every slot is taken, the accepted socket is closed, not stored, and gets no
+				// worker thread.
 				if(HTSocketHolder.Count < MaximumConnected)
 				{
 					// Skips keys still held by live connections so that Add never meets a
@@ -193,6 +193,7 @@ namespace MART_PDA_SERVER
 					myThread.Start();
 
 				}
+				else TCPListnerAcceptSocket.Close();
 			}
 		}
 

@@ -115,7 +115,7 @@ namespace UPDATER_SERVER
 					timer.Enabled = true;
 					return;
 				}
-                XmlNodeList nodeList2 = nodeList1[0].ChildNodes;
+                XmlNodeList nodeList2 = nodeList1[0].SelectNodes("FILE|UPDATE_FILE");
 				fileList = new FileList[nodeList2.Count];
                 for (i = 0; i < nodeList2.Count; ++i)	{
 					if (nodeList2[i].Name == "FILE") fileList[i] = new FileList("FILE", nodeList2[i].FirstChild.Value);
@@ -248,7 +248,7 @@ namespace UPDATER_SERVER
 		}
 		
 		private void checkPassword() {
-			if (passwordTextBox.Text != updatePassword)	{
+			if (passwordTextBox.Text.ToLower() != updatePassword)	{
 				MessageBox.Show("비밀번호가 일치하지 않습니다.");
 				this.passwordTextBox.Focus();
 				this.passwordTextBox.SelectAll();

@@ -53,6 +53,12 @@ static class TSqlTranslator
     public static Result Translate(string tsql, IDictionary<string, object> args)
     {
         var t = Lex(tsql);
+        // T-SQL's DELETE [FROM] table takes no alias after the table (PostgreSQL's does): refuse it as SQL Server does.
+        int del = Skip(t, 0), table = Skip(t, del + 1);
+        if (del < t.Count && t[del].Is("DELETE") && table < t.Count && t[table].Is("FROM")) table = Skip(t, table + 1);
+        int alias = Skip(t, table + 1);
+        if (del < t.Count && t[del].Is("DELETE") && alias < t.Count && t[alias].Kind == K.Word && !t[alias].Is("WHERE"))
+            throw new FormatException($"Incorrect syntax near '{t[alias].Text}'.");
         bool star = t.Where((x, i) => x.Is("*") && (t[Prev(t, i)].Is(".") || t[Prev(t, i)].Is("SELECT") || t[Prev(t, i)].Is(","))).Any();
         return new Result { Sql = Emit(t, 0, t.Count, new Ctx { Args = args }), Names = NamesOf(t), Star = star };
     }

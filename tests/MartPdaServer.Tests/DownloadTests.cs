@@ -85,6 +85,7 @@ namespace MartPdaServer.Tests
             Db.Insert("MS_PRINT_H", "CD_STORE", "0001", "DS_PRINT", "1", "CD_TEMPLATE", 4, "NM_TEMPLATE", "안씀", "YN_USE", "N");
 
             List<string[]> rows = server.Download("[MS_CODE]", "[CD_KIND=]");
+            List<string[]> kind02 = server.Download("[MS_CODE]", "[CD_KIND=02]");
 
             Assert.Equal(25, rows.Count);
             Assert.Equal(new[] { "0001", "02", "01", "코드1" }, rows[0].Take(4));
@@ -92,6 +93,7 @@ namespace MartPdaServer.Tests
             Assert.Equal(new[] { "0001", "PN", "1", "3", "가격표" }, rows[24].Take(5));
             Assert.Equal(34, rows[24].Length);
             Assert.Equal("0", rows[24][33]);
+            Assert.Equal(Enumerable.Repeat("02", 24), kind02.Select(r => r[1]));
         }
 
         [Fact]
@@ -360,8 +362,8 @@ namespace MartPdaServer.Tests
 
             string[] row = server.Download("[SL_BUY_D]", "[YMD_BUY=20261201][NO_BUY=0001]").Single();
 
-            Assert.Equal(new[] { "0001", "20261201", "0001", "G1", "라면" }, row.Take(5));
-            Assert.Equal(new[] { 1100m, 1000m, 2m }, new[] { Number(row[5]), Number(row[6]), Number(row[7]) });
+            Assert.Equal(new[] { "0001", "20261201", "G1", "라면" }, row.Take(5).Where((field, i) => i != 2));
+            Assert.Equal(new[] { 1m, 1100m, 1000m, 2m }, new[] { Number(row[2]), Number(row[5]), Number(row[6]), Number(row[7]) });
             Assert.Equal(new[] { "2200", "1500", "개", "1", "3" }, new[] { row[12], row[13], row[14], row[15], row[16] });
         }
 

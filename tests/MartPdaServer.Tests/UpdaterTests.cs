@@ -60,7 +60,7 @@ namespace MartPdaServer.Tests
         public void PasswordPanelRefusesWrongPasswordThenUpdates()
         {
             File.WriteAllText(Path.Combine(FtpFolder, "goods.dat"), "new goods");
-            Publish("secret", "<FILE>goods.dat</FILE>");
+            Publish("Secret", "<FILE>goods.dat</FILE>");
             using (ProgramRun run = StartUpdater("127.0.0.1"))
             {
                 Assert.True(Shows("비밀번호"));
@@ -69,7 +69,7 @@ namespace MartPdaServer.Tests
                 ProgramRun.PressEnter();
                 Assert.True(ProgramRun.WaitFor(() => !ProgramRun.Windows().Contains("\"OK\"")));
                 Assert.Equal("old goods", File.ReadAllText(Path.Combine(run.Folder, "goods.dat")));
-                ProgramRun.Type("라이브 업데이트", "secret");
+                ProgramRun.Type("라이브 업데이트", "Secret");
                 AssertServerStartedAndUpdaterClosed(run);
                 Assert.Equal("new goods", File.ReadAllText(Path.Combine(run.Folder, "goods.dat")));
             }

@@ -208,10 +208,14 @@ namespace MartPdaServer.Tests
             Db.Insert("MS_MEMBER", "CD_STORE", "0001", "CD_MEMBER", "1234567890", "NM_MEMBER", "홍길동", "CNT_VISIT", 4, "AMT_SALE", 10000);
             Db.Insert("SL_SALE_H", "CD_STORE", "0001", "YMD_SALE", today, "NO_POS", "01", "NO_RCP", "0001", "AMT_SALE", 1);
             Goods("G1");
+            byte[] sign = new byte[9000];
+            new Random(3).NextBytes(sign);
+            string[] signed = SaleHeader(today, "2", "S", "S00001");
+            signed[25] = Convert.ToBase64String(sign);
 
             using (Terminal terminal = new Terminal(server.Port))
             {
-                Upload(terminal, "[SALE_H]", SaleHeader(today, "1", "0", "1234567890"), SaleHeader(today, "2", "S", "S00001"));
+                Upload(terminal, "[SALE_H]", SaleHeader(today, "1", "0", "1234567890"), signed);
                 Assert.Equal("[SALE_D]2", Upload(terminal, "[SALE_D]", SaleLine(today, "1", "0"), SaleLine(today, "2", "S")));
             }
 
@@ -221,6 +225,7 @@ namespace MartPdaServer.Tests
                          new[] { "AMT_SALE", "AMT_BUY", "AMT_CASH", "AMT_CARD", "AMT_GIFT", "AMT_DUTY", "AMT_TAX" }.Select(c => Number(member[c])));
             Assert.Equal(DateTime.Today.AddHours(10).AddMinutes(30), member["DT_SALE"]);
             Assert.Equal("S00001", customer["CD_TRDPL_SALE"]);
+            Assert.Equal(sign, customer["TRUST_SIGN_IMAGE"]);
             DataTable lines = Db.Query("SELECT * FROM SL_SALE_D ORDER BY NO_RCP");
             Assert.Equal(new object[] { "0002", "0003" }, lines.Rows.Cast<DataRow>().Select(r => r["NO_RCP"]));
             Assert.Equal(new object[] { "G1", "P1", "0" }, new[] { lines.Rows[0]["CD_GOODS"], lines.Rows[0]["CD_POSITION"], lines.Rows[0]["DS_SALE"] });
