@@ -254,7 +254,7 @@ namespace MART_PDA_SERVER
                 // DS_TAX '0' keeps the price as is.
                 query = @"SELECT T1.CD_STORE, 
                                  T1.YMD_BUY, 
-                                 T1.SEQ, 
+                                 T1.NO_BUY AS SEQ, 
                                  T1.CD_GOODS, 
                                  T2.NM_GOODS, 
                                  T1.PR_BUY,

@@ -362,8 +362,8 @@ namespace MartPdaServer.Tests
 
             string[] row = server.Download("[SL_BUY_D]", "[YMD_BUY=20261201][NO_BUY=0001]").Single();
 
-            Assert.Equal(new[] { "0001", "20261201", "G1", "라면" }, row.Take(5).Where((field, i) => i != 2));
-            Assert.Equal(new[] { 1m, 1100m, 1000m, 2m }, new[] { Number(row[2]), Number(row[5]), Number(row[6]), Number(row[7]) });
+            Assert.Equal(new[] { "0001", "20261201", "0001", "G1", "라면" }, row.Take(5));
+            Assert.Equal(new[] { 1100m, 1000m, 2m }, new[] { Number(row[5]), Number(row[6]), Number(row[7]) });
             Assert.Equal(new[] { "2200", "1500", "개", "1", "3" }, new[] { row[12], row[13], row[14], row[15], row[16] });
         }
 
