@@ -60,8 +60,7 @@ namespace UPDATER_SERVER
 				timer_formLoad.Enabled = false;
 				startUpdate();
 			}
-			catch(Exception ex)	{
-				string err = ex.Message;
+			catch(Exception)	{
 			}
 		}
 		
@@ -93,8 +92,7 @@ namespace UPDATER_SERVER
 			try	{
 				ftpClient.Download(updateInfoFileName, localPath + updateInfoFileName);
 			}
-			catch(Exception ex)	{
-				string err = ex.Message;
+			catch(Exception)	{
 				informationLabel.Text = "파일목록 다운로드 실패!!";
 				Application.DoEvents();
 				timer.Enabled = true;
@@ -104,10 +102,10 @@ namespace UPDATER_SERVER
 			try	{
                 XmlDocument xmlDocument = new XmlDocument();
 				xmlDocument.Load(localPath + updateInfoFileName);
-				XmlNodeList nodeList1 = xmlDocument.GetElementsByTagName("SHEET");
-				if (nodeList1.Count > 0) {
-					if (nodeList1[0].Attributes["DATE_COMPARE"].Value.ToLower() == "false") dateCompareBool = false;
-					updatePassword = nodeList1[0].Attributes["PASSWORD"].Value.ToLower();
+				XmlNodeList sheetNodes = xmlDocument.GetElementsByTagName("SHEET");
+				if (sheetNodes.Count > 0) {
+					if (sheetNodes[0].Attributes["DATE_COMPARE"].Value.ToLower() == "false") dateCompareBool = false;
+					updatePassword = sheetNodes[0].Attributes["PASSWORD"].Value.ToLower();
                 }
 				else {
 					informationLabel.Text = "파일목록에서 <SHEET>검색실패!!";
@@ -115,15 +113,14 @@ namespace UPDATER_SERVER
 					timer.Enabled = true;
 					return;
 				}
-                XmlNodeList nodeList2 = nodeList1[0].SelectNodes("FILE|UPDATE_FILE");
-				fileList = new FileList[nodeList2.Count];
-                for (i = 0; i < nodeList2.Count; ++i)	{
-					if (nodeList2[i].Name == "FILE") fileList[i] = new FileList("FILE", nodeList2[i].FirstChild.Value);
-					else if (nodeList2[i].Name == "UPDATE_FILE") fileList[i] = new FileList("UPDATE_FILE", nodeList2[i].FirstChild.Value);
+                XmlNodeList fileNodes = sheetNodes[0].SelectNodes("FILE|UPDATE_FILE");
+				fileList = new FileList[fileNodes.Count];
+                for (i = 0; i < fileNodes.Count; ++i)	{
+					if (fileNodes[i].Name == "FILE") fileList[i] = new FileList("FILE", fileNodes[i].FirstChild.Value);
+					else if (fileNodes[i].Name == "UPDATE_FILE") fileList[i] = new FileList("UPDATE_FILE", fileNodes[i].FirstChild.Value);
 				}
 			}
-			catch(Exception ex)	{
-				string err = ex.Message;
+			catch(Exception)	{
 				informationLabel.Text = "파일목록에서 정보추출 실패!";
 				Application.DoEvents();
 				timer.Enabled = true;
@@ -257,7 +254,7 @@ namespace UPDATER_SERVER
 				this.passwordPanel.Visible = false;
 				this.outerPanel.Visible = true;
 				this.passwordTextBox.Focus();
-				System.Windows.Forms.Application.DoEvents();
+				Application.DoEvents();
 				updateProcess();
 			}
 		}
