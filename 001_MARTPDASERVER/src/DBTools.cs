@@ -36,7 +36,7 @@ namespace MART_PDA_SERVER
                 sqlCommand.CommandType = CommandType.Text;
                 sqlCommand.Parameters.Clear();
                 int count = parameterName.Length;
-                int m = 100;
+                int parameterLength = 100;
                 for (int i = 0; i < count; i++)
                 {
                     // A name carrying ":image" after its first character marks a base64 value sent
@@ -48,16 +48,16 @@ namespace MART_PDA_SERVER
                         // Invalid base64 throws here and is reported as code "1000" like any other
                         // failure in this method.
                         byte[] file = Convert.FromBase64String(parameterValue[i]);
-                        m = file.Length;
-                        sqlCommand.Parameters.Add(parameterName[i], SqlDbType.Image, m);
+                        parameterLength = file.Length;
+                        sqlCommand.Parameters.Add(parameterName[i], SqlDbType.Image, parameterLength);
                         sqlCommand.Parameters[parameterName[i]].Value = file;
                     }
                     else
                     {
                         // The parameter size is at least 100, e.g. a 30-char value gets 100 and a
                         // 250-char value gets 250.
-                        m = parameterValue[i].Length > 100 ? parameterValue[i].Length : 100;
-                        sqlCommand.Parameters.Add(parameterName[i], SqlDbType.VarChar, m);
+                        parameterLength = parameterValue[i].Length > 100 ? parameterValue[i].Length : 100;
+                        sqlCommand.Parameters.Add(parameterName[i], SqlDbType.VarChar, parameterLength);
                         sqlCommand.Parameters[parameterName[i]].Value = parameterValue[i];
                     }
                 }
@@ -103,11 +103,11 @@ namespace MART_PDA_SERVER
                 sqlCommand = new SqlCommand(SQL, SqlConnection);
                 sqlCommand.Parameters.Clear();
                 int count = parameterName.Length;
-                int m = 100;
+                int parameterLength = 100;
                 for (int i = 0; i < count; i++)
                 {
-                    m = parameterValue[i].Length > 100 ? parameterValue[i].Length : 100;
-                    sqlCommand.Parameters.Add(parameterName[i], SqlDbType.VarChar, m);
+                    parameterLength = parameterValue[i].Length > 100 ? parameterValue[i].Length : 100;
+                    sqlCommand.Parameters.Add(parameterName[i], SqlDbType.VarChar, parameterLength);
                     sqlCommand.Parameters[parameterName[i]].Value = parameterValue[i];
                 }
                 n = sqlCommand.ExecuteNonQuery();
@@ -282,9 +282,9 @@ namespace MART_PDA_SERVER
             try
             {
                 SqlDataAdapter dataAdapter = new SqlDataAdapter();
-                SqlCommand sqlCommand1 = new SqlCommand(storedProcedureName, SqlConnection);
-                sqlCommand1.CommandType = CommandType.StoredProcedure;
-                sqlCommand1.Parameters.Clear();
+                SqlCommand sqlCommand = new SqlCommand(storedProcedureName, SqlConnection);
+                sqlCommand.CommandType = CommandType.StoredProcedure;
+                sqlCommand.Parameters.Clear();
                 int iparameterCount = parameterName.Length;
                 int iparameterLength = 100;
                 for (int i = 0; i < iparameterCount; i++)
@@ -292,14 +292,14 @@ namespace MART_PDA_SERVER
                     // parameterValue[i] must be non-null for every entry, including outputs,
                     // because its length sets the size, with a minimum of 100.
                     iparameterLength = parameterValue[i].Length > 100 ? parameterValue[i].Length : 100;
-                    sqlCommand1.Parameters.Add(parameterName[i],
+                    sqlCommand.Parameters.Add(parameterName[i],
                                                 parameterType[i],
                                                 iparameterLength);
                     // An empty string is sent as a database NULL.
-                    sqlCommand1.Parameters[parameterName[i]].Value = (parameterValue[i] == "" ? (object)DBNull.Value : parameterValue[i]);
-                    sqlCommand1.Parameters[parameterName[i]].Direction = parameterDirection[i];
+                    sqlCommand.Parameters[parameterName[i]].Value = (parameterValue[i] == "" ? (object)DBNull.Value : parameterValue[i]);
+                    sqlCommand.Parameters[parameterName[i]].Direction = parameterDirection[i];
                 }
-                dataAdapter.SelectCommand = sqlCommand1;
+                dataAdapter.SelectCommand = sqlCommand;
                 dataTable = new DataTable();
                 // Output parameter values are read only after Fill, once the procedure's results
                 // have been consumed.
@@ -309,7 +309,7 @@ namespace MART_PDA_SERVER
                 // Parameter Out -> return value
                 for (int i = 0; i < iparameterCount; i++)
                     if (parameterDirection[i] == ParameterDirection.Output || parameterDirection[i] == ParameterDirection.InputOutput)
-                        parameterValue[i] = sqlCommand1.Parameters[parameterName[i]].Value.ToString();
+                        parameterValue[i] = sqlCommand.Parameters[parameterName[i]].Value.ToString();
             }
             catch (Exception ee)
             {
@@ -363,14 +363,14 @@ namespace MART_PDA_SERVER
                 sqlCommand.CommandType = CommandType.Text;
                 sqlCommand.Parameters.Clear();
                 int count = parameterName.Length;
-                int m = 100;
+                int parameterLength = 100;
                 for (int i = 0; i < count; i++)
                 {
                     // An entry with an empty name is skipped, so callers can pad the arrays.
                     if (parameterName[i] != "")
                     {
-                        m = parameterValue[i].Length > 100 ? parameterValue[i].Length : 100;
-                        sqlCommand.Parameters.Add(parameterName[i], SqlDbType.VarChar, m);
+                        parameterLength = parameterValue[i].Length > 100 ? parameterValue[i].Length : 100;
+                        sqlCommand.Parameters.Add(parameterName[i], SqlDbType.VarChar, parameterLength);
                         sqlCommand.Parameters[parameterName[i]].Value = parameterValue[i];
                     }
                 }
@@ -424,11 +424,11 @@ namespace MART_PDA_SERVER
                 sqlCommand.CommandType = CommandType.Text;
                 sqlCommand.Parameters.Clear();
                 int count = parameterName.Length;
-                int m = 100;
+                int parameterLength = 100;
                 for (int i = 0; i < count; i++)
                 {
-                    m = parameterValue[i].Length > 100 ? parameterValue[i].Length : 100;
-                    sqlCommand.Parameters.Add(parameterName[i], SqlDbType.VarChar, m);
+                    parameterLength = parameterValue[i].Length > 100 ? parameterValue[i].Length : 100;
+                    sqlCommand.Parameters.Add(parameterName[i], SqlDbType.VarChar, parameterLength);
                     sqlCommand.Parameters[parameterName[i]].Value = parameterValue[i];
                 }
 
@@ -463,11 +463,11 @@ namespace MART_PDA_SERVER
                 sqlCommand.CommandType = CommandType.Text;
                 sqlCommand.Parameters.Clear();
                 int count = parameterName.Length;
-                int m = 100;
+                int parameterLength = 100;
                 for (int i = 0; i < count; i++)
                 {
-                    m = parameterValue[i].Length > 100 ? parameterValue[i].Length : 100;
-                    sqlCommand.Parameters.Add(parameterName[i], SqlDbType.VarChar, m);
+                    parameterLength = parameterValue[i].Length > 100 ? parameterValue[i].Length : 100;
+                    sqlCommand.Parameters.Add(parameterName[i], SqlDbType.VarChar, parameterLength);
                     sqlCommand.Parameters[parameterName[i]].Value = parameterValue[i];
                 }
 

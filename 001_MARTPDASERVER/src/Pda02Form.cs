@@ -21,10 +21,8 @@ namespace MART_PDA_SERVER
             InitializeComponent();
         }
 
-        private void Form3_Load(object sender, EventArgs e)
+        private void Pda02Form_Load(object sender, EventArgs e)
         {
-            // The handler's name does not match this form, but it is the one wired to Load, so the
-            // "PDA_02" settings are what get applied.
             InitialSetting(gubunKey);
         }
 
@@ -48,7 +46,7 @@ namespace MART_PDA_SERVER
             this.MinimizeBox = false;
             this.Name = "Pda02Form";
             this.Text = "PDA #02";
-            this.Load += new System.EventHandler(this.Form3_Load);
+            this.Load += new System.EventHandler(this.Pda02Form_Load);
             this.ResumeLayout(false);
         }
     }

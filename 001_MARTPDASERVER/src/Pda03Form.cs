@@ -22,7 +22,7 @@ namespace MART_PDA_SERVER
             InitializeComponent();
         }
 
-        private void Form3_Load(object sender, EventArgs e)
+        private void Pda03Form_Load(object sender, EventArgs e)
         {
             // InitialSetting runs on Load, after InitializeComponent has built the window, so the
             // settings land on a fully laid-out form.
@@ -49,7 +49,7 @@ namespace MART_PDA_SERVER
             this.MinimizeBox = false;
             this.Name = "Pda03Form";
             this.Text = "PDA #03";
-            this.Load += new System.EventHandler(this.Form3_Load);
+            this.Load += new System.EventHandler(this.Pda03Form_Load);
             this.ResumeLayout(false);
         }
     }
