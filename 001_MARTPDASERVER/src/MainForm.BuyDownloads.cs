@@ -130,7 +130,7 @@ namespace MART_PDA_SERVER
                 string compareValue = "";
                 string haveValue    = "";
 
-                for (int rowCount = 0; rowCount < dataTable.Rows.Count; rowCount++)
+                for (int i = 0; i < dataTable.Rows.Count; i++)
                 {
                     // The query orders by store, order date, order number and goods, so duplicate
                     // goods rows arrive next to each other. Only the first row per goods is kept;
@@ -138,13 +138,13 @@ namespace MART_PDA_SERVER
                     // or supplier code, are marked deleted. Because the sort continues by DS_SPC
                     // then NO_SPC, the kept row is the one with the lowest promotion type and
                     // number.
-                    haveValue = dataTable.Rows[rowCount]["CD_STORE"].ToString() +
-                                dataTable.Rows[rowCount]["YMD_ORDER"].ToString() + 
-                                dataTable.Rows[rowCount]["NO_ORDER"].ToString() + 
-                                dataTable.Rows[rowCount]["CD_GOODS"].ToString();
+                    haveValue = dataTable.Rows[i]["CD_STORE"].ToString() +
+                                dataTable.Rows[i]["YMD_ORDER"].ToString() + 
+                                dataTable.Rows[i]["NO_ORDER"].ToString() + 
+                                dataTable.Rows[i]["CD_GOODS"].ToString();
 
                     if (compareValue == haveValue)
-                        dataTable.Rows[rowCount].Delete();
+                        dataTable.Rows[i].Delete();
                     else
                         compareValue = haveValue;
                 }
@@ -793,10 +793,10 @@ namespace MART_PDA_SERVER
                 // The device sends the padded form, so it is turned back into a plain number
                 // before comparing, for example "007" becomes "7". Text that is not a number
                 // becomes "0", and then only rows with template 0 match.
-                string cdTemplate2 = basicModul.ToInt(cdTemplate, 0).ToString();
+                string templateCode = basicModul.ToInt(cdTemplate, 0).ToString();
 
                 string[] sqlParamId = new string[] { "cdStore", "dsPrint", "cdTemplate", "cdSawon", "ymdInsert", "cdGoods" };
-                string[] sqlParamVlaue = new string[] { cdStore, dsPrint, cdTemplate2, cdSawon, ymdInsert, cdGoods };
+                string[] sqlParamVlaue = new string[] { cdStore, dsPrint, templateCode, cdSawon, ymdInsert, cdGoods };
 
                 dataTable = dbTools.DBExecuteSQLDataTable(StaticClass.connectionString, query, sqlParamId, sqlParamVlaue,
                                                           "listDataTable", ref sqlNumber, ref sqlMessage);
@@ -828,10 +828,10 @@ namespace MART_PDA_SERVER
             
             // Same conversion as in the lookup, so the delete matches exactly the rows the device
             // was shown.
-            string cdTemplate2 = basicModul.ToInt(cdTemplate, 0).ToString();
+            string templateCode = basicModul.ToInt(cdTemplate, 0).ToString();
 
             string[] sqlParamId = new string[] { "cdStore", "dsPrint", "cdTemplate", "cdSawon", "ymdInsert", "cdGoods" };
-            string[] sqlParamVlaue = new string[] { cdStore, dsPrint, cdTemplate2, cdSawon, ymdInsert, cdGoods };
+            string[] sqlParamVlaue = new string[] { cdStore, dsPrint, templateCode, cdSawon, ymdInsert, cdGoods };
             dbTools.DBExecuteSQL(StaticClass.connectionString, query, sqlParamId, sqlParamVlaue, ref sqlNumber, ref sqlMessage);
 
             if (sqlNumber != "0000")

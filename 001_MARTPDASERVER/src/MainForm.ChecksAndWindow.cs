@@ -562,10 +562,10 @@ namespace MART_PDA_SERVER
 				// because WinForms controls are bound to the thread that created them.
 				if(this.InvokeRequired)
 				{
-					listDataTableCallback x_listDataTableCallback = new listDataTableCallback(this.setListDataTable);
+					listDataTableCallback callback = new listDataTableCallback(this.setListDataTable);
 					// Invoke blocks the calling thread until the UI thread runs the delegate. If
 					// the UI thread is waiting on this thread, both stop.
-					this.Invoke(x_listDataTableCallback, new object[]{});
+					this.Invoke(callback, new object[]{});
 				}
 				else
 				{

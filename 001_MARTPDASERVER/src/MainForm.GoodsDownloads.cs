@@ -31,7 +31,7 @@ namespace MART_PDA_SERVER
             {
                 // The report is anchored to the server's local date in yyyyMMdd form. Every
                 // @ymdSale comparison and every DATEADD offset in the query works from this value.
-                string tempYmdSale = DateTime.Now.ToString("yyyyMMdd");
+                string ymdSale = DateTime.Now.ToString("yyyyMMdd");
 
                 sql = " "
                     + " SELECT  '00' AS GUBUN,"
@@ -226,7 +226,7 @@ namespace MART_PDA_SERVER
                 // Names and values are matched by position, so both arrays must keep the same
                 // order.
                 string[] paraNames = { "cdStore", "ymdSale" };
-                string[] paraValues = { cdStore, tempYmdSale };
+                string[] paraValues = { cdStore, ymdSale };
 
                 // The result is held in the shared dataTable field, replacing whatever the
                 // previous request left there.
@@ -337,8 +337,8 @@ namespace MART_PDA_SERVER
                 // A setting character is turned into a number of months by its position in this
                 // list. For example, 'C' is at position 12, which gives -12, meaning today minus
                 // 12 months.
-                string temp = "0123456789ABCDEFGHIJKLMNOPQRSTUVWXYZ";
-                int expireSale = -1 * temp.IndexOf(expireMonthSale);
+                string monthDigits = "0123456789ABCDEFGHIJKLMNOPQRSTUVWXYZ";
+                int expireSale = -1 * monthDigits.IndexOf(expireMonthSale);
                 // Position 0 ('0') is treated as -240 months, so prices from the last 20 years all
                 // count.
                 expireSale = (expireSale == 0) ? -240 : expireSale;
@@ -347,7 +347,7 @@ namespace MART_PDA_SERVER
                 dt = dt.AddMonths(expireSale);
                 string expireDateSale = dt.ToString("yyyyMMdd");
 
-                int expireBuy = -1 * temp.IndexOf(expireMonthBuy);
+                int expireBuy = -1 * monthDigits.IndexOf(expireMonthBuy);
                 expireBuy = (expireBuy == 0) ? -240 : expireBuy;
 
                 dt = DateTime.Today;

@@ -26,7 +26,7 @@ namespace MART_PDA_SERVER
             // Builds one batch of up to rowStringLength rows, starting at the shared cursor
             // dbRowIndex, which is left pointing just past the batch so the next call continues
             // where this one stopped.
-            string sendRowString = "";
+            string rowString = "";
             for (int i = 0; i < rowStringLength; i++)
             {
                 if (dbRowIndex < dataTable.Rows.Count)
@@ -35,13 +35,13 @@ namespace MART_PDA_SERVER
                     {
                         // A DBNull value turns into an empty string through ToString, so the
                         // terminal cannot tell a null column apart from an empty one.
-                        sendRowString += dataTable.Rows[dbRowIndex][col].ToString();
+                        rowString += dataTable.Rows[dbRowIndex][col].ToString();
                         // Columns are joined with "†" and each row ends with CRLF. A column value
                         // that itself contains "†" or a line break will shift the fields the
                         // terminal reads, because nothing is escaped.
-                        if (col != dataTable.Columns.Count - 1) sendRowString += "†";
+                        if (col != dataTable.Columns.Count - 1) rowString += "†";
                     }
-                    sendRowString += "\r\n";
+                    rowString += "\r\n";
                 }
                 // The cursor advances even when no row is left, so after the last batch dbRowIndex
                 // can run past Rows.Count. A short final batch therefore holds fewer lines rather
@@ -51,8 +51,7 @@ namespace MART_PDA_SERVER
             }
             // The batch goes out even when it is empty, so a call made after the rows are used up
             // still sends the gubun prefix with no rows after it.
-            sendData(gubun + sendRowString);
-            sendRowString = "";
+            sendData(gubun + rowString);
         }
 
 

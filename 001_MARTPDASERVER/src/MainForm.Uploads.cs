@@ -34,10 +34,8 @@ namespace MART_PDA_SERVER
             String addMinus = "";
 
             tempError = "";
-            string noDevice = "";
 
             string cdTrdpl = "";
-            string dsPrice = "";
             string dsStatus = "";
             string dsMaster = "";
             string cdSawonChg = "";
@@ -78,7 +76,7 @@ namespace MART_PDA_SERVER
                 {
                     if (gubun == "[INPUTGOODS]")
                     {
-                        SqlDataReader dr2 = null;
+                        SqlDataReader dataReader = null;
                         String cdGoodsPara = "";
                         string ynUse = "";
 
@@ -91,21 +89,21 @@ namespace MART_PDA_SERVER
                         cmdFields = new String[] { "cdStore", "cdGoods" };
                         cmdValues = new String[] { dr["cdStore"].ToString(), dr["cdGoods"].ToString() };
 
-                        dr2 = dbTools.DBExecuteDataReaderTrans(sql, cmdFields, cmdValues, con, tran, ref subErrCode, ref subErrMsg);
+                        dataReader = dbTools.DBExecuteDataReaderTrans(sql, cmdFields, cmdValues, con, tran, ref subErrCode, ref subErrMsg);
 
                         //sql문 오류
                         if (subErrCode != "0000")
                         {
-                            if (!dr2.IsClosed) dr2.Close(); con.Close();
+                            if (!dataReader.IsClosed) dataReader.Close(); con.Close();
                             throw new Exception(gubun + subErrMsg);
                         }
 
-                        if (dr2.Read())
+                        if (dataReader.Read())
                         {
-                            cdGoodsPara = dr2["CD_GOODS"].ToString();
-                            ynUse = dr2["YN_USE"].ToString();
+                            cdGoodsPara = dataReader["CD_GOODS"].ToString();
+                            ynUse = dataReader["YN_USE"].ToString();
                         }
-                        dr2.Close();
+                        dataReader.Close();
 
                         // An empty cdGoodsPara means no MS_GOODS row exists for this store and
                         // code, so the item is inserted. An existing row is either reactivated or
@@ -219,11 +217,8 @@ namespace MART_PDA_SERVER
                                 // The duplicate is only logged and never updated, so the
                                 // handheld's values for an existing active item are dropped
                                 // without an error. The upload still commits.
-                                String skipStr = "중복신규상품SKIP" + gubun;
-                                String skipPda = noPda;
-
                                 //MS_GOODS에 정보가 있는데 신규자료를 보내는 경우
-                                expression(skipStr, skipPda,
+                                expression("중복신규상품SKIP" + gubun, noPda,
                                             dr["cdGoods"].ToString() + "|" +
                                             dr["nmGoods"].ToString() + "|" +
                                             dr["prBuy"].ToString() + "|" +
@@ -325,19 +320,19 @@ namespace MART_PDA_SERVER
                     }
                     else if (gubun == "[SILSA]")
                     {
-                        SqlDataReader dr2 = null;
+                        SqlDataReader dataReader = null;
                         sql = "  SELECT  YMD_SILSA" +
                               "    FROM  MS_STORE" +
                               "   WHERE  CD_STORE = @cdStore ";
                         cmdFields = new String[] { "cdStore" };
                         cmdValues = new String[] { dr["cdStore"].ToString() };
 
-                        dr2 = dbTools.DBExecuteDataReaderTrans(sql, cmdFields, cmdValues, con, tran, ref subErrCode, ref subErrMsg);
+                        dataReader = dbTools.DBExecuteDataReaderTrans(sql, cmdFields, cmdValues, con, tran, ref subErrCode, ref subErrMsg);
 
                         //sql문 오류
                         if (subErrCode != "0000")
                         {
-                            if (!dr2.IsClosed) dr2.Close(); con.Close();
+                            if (!dataReader.IsClosed) dataReader.Close(); con.Close();
                             throw new Exception(gubun + subErrMsg);
                         }
 
@@ -345,15 +340,15 @@ namespace MART_PDA_SERVER
                         // stops, no later rows are written, and tempError tells the handheld to
                         // delete its count. What was already written in this transaction is still
                         // committed.
-                        if (dr2.Read())
+                        if (dataReader.Read())
                         {
-                            if (dr2["YMD_SILSA"].ToString() == "")
+                            if (dataReader["YMD_SILSA"].ToString() == "")
                             {
                                 tempError = "실사 준비가 안되었습니다.\n\n실사한 PDA자료는 삭제합니다.[DATA_DEL]";
-                                dr2.Close(); break;
+                                dataReader.Close(); break;
                             }
                         }
-                        dr2.Close();
+                        dataReader.Close();
 
                         // The delete and insert are keyed by store, count month, item, warehouse
                         // and the handheld number noPda. A handheld that resends its count
@@ -412,11 +407,11 @@ namespace MART_PDA_SERVER
                     else if (gubun == "[BUY_H]")
                     {
                         //20150603 실사중일때는 전송받지 못하도록
-                        String ymSilsaPDA = checkSilsa(con, tran, gubun, cdStore);
+                        String ymdSilsa = checkSilsa(con, tran, gubun, cdStore);
                         // A non-empty count month means a stock count is open, so saving purchases
                         // is refused. The break ends the loop at once, and tempError carries the
                         // refusal back to the device.
-                        if (ymSilsaPDA != "")
+                        if (ymdSilsa != "")
                         {
                             tempError = "실사도중에는 매입을 저장 할 수 없습니다.[DATA_SKIP]";
                             break;
@@ -424,7 +419,7 @@ namespace MART_PDA_SERVER
                     }
                     else if (gubun == "[BUY_D]")
                     {
-                        SqlDataReader dr2 = null;
+                        SqlDataReader dataReader = null;
 
                         //20150929 마감월 처리
                         String ymOccur = basicModul.ToSubstring(dr["ymdBuy"].ToString(), 0, 6);
@@ -451,14 +446,12 @@ namespace MART_PDA_SERVER
                             //1 매입 9 미입고
                             dsStatus = drs[0]["dsBuy"].ToString();
                             cdTrdpl = drs[0]["cdTrdpl"].ToString();
-                            dsPrice = drs[0]["dsPrice"].ToString();
 
                             //20160902 오프라인 매입금액 -처리
                             if (dsStatus == "1" || dsStatus == "9") addMinus = "-"; else addMinus = "";
 
                             dsMaster = drs[0]["dsMaster"].ToString();
                             cdSawonChg = drs[0]["id"].ToString();
-                            noDevice = drs[0]["noDeviceChg"].ToString();
 
                             //매입내역서(자료가 이미 있는데 다시 돌아올수 있다.)
                             noOrder = drs[0]["noOrder"].ToString(); //매입요청서번호
@@ -478,17 +471,17 @@ namespace MART_PDA_SERVER
                                           "     AND  T1.NO_ORDER  = @noOrder";
                                     cmdFields = new String[] { "cdStore", "ymdOrder", "noOrder" };
                                     cmdValues = new String[] { cdStoreLoc, drs[0]["ymdOrder"].ToString(), drs[0]["noOrder"].ToString() };
-                                    dr2 = dbTools.DBExecuteDataReaderTrans(sql, cmdFields, cmdValues, con, tran, ref subErrCode, ref subErrMsg);
+                                    dataReader = dbTools.DBExecuteDataReaderTrans(sql, cmdFields, cmdValues, con, tran, ref subErrCode, ref subErrMsg);
 
                                     //sql문 오류
                                     if (subErrCode != "0000")
                                     {
-                                        if (!dr2.IsClosed) dr2.Close(); con.Close();
+                                        if (!dataReader.IsClosed) dataReader.Close(); con.Close();
                                         throw new Exception(gubun + subErrMsg);
                                     }
 
-                                    if (dr2.Read()) noBuyRefOffline = dr2["NO_BUY_REF"].ToString();
-                                    dr2.Close();
+                                    if (dataReader.Read()) noBuyRefOffline = dataReader["NO_BUY_REF"].ToString();
+                                    dataReader.Close();
                                 }
                             }
 
@@ -519,17 +512,17 @@ namespace MART_PDA_SERVER
                                           "     AND  T1.NO_BUY   = @noBuy";
                                     cmdFields = new String[] { "cdStore", "ymdBuy", "noBuy" };
                                     cmdValues = new String[] { cdStoreLoc, ymdBuyLoc, noBuyLoc };
-                                    dr2 = dbTools.DBExecuteDataReaderTrans(sql, cmdFields, cmdValues, con, tran, ref subErrCode, ref subErrMsg);
+                                    dataReader = dbTools.DBExecuteDataReaderTrans(sql, cmdFields, cmdValues, con, tran, ref subErrCode, ref subErrMsg);
 
                                     //sql문 오류
                                     if (subErrCode != "0000")
                                     {
-                                        if (!dr2.IsClosed) dr2.Close(); con.Close();
+                                        if (!dataReader.IsClosed) dataReader.Close(); con.Close();
                                         throw new Exception(gubun + "[SL_BUY_H]SELECT" + subErrMsg);
                                     }
 
-                                    if (dr2.Read()) noAcctRef = dr2["NO_ACCT_REF"].ToString();
-                                    dr2.Close();
+                                    if (dataReader.Read()) noAcctRef = dataReader["NO_ACCT_REF"].ToString();
+                                    dataReader.Close();
                                 }
 
                                 //기처리된 자료에 현금액이 0원이면 삭제 처리
@@ -602,26 +595,26 @@ namespace MART_PDA_SERVER
                                         cmdFields = new String[] { "cdStore", "ymdOccur" };
                                         cmdValues = new String[] { cdStoreLoc, ymdBuyLoc };
 
-                                        dr2 = dbTools.DBExecuteDataReaderTrans(sql, cmdFields, cmdValues, con, tran, ref subErrCode, ref subErrMsg);
+                                        dataReader = dbTools.DBExecuteDataReaderTrans(sql, cmdFields, cmdValues, con, tran, ref subErrCode, ref subErrMsg);
 
                                         //sql문 오류
                                         if (subErrCode != "0000")
                                         {
-                                            if (!dr2.IsClosed) dr2.Close(); con.Close();
+                                            if (!dataReader.IsClosed) dataReader.Close(); con.Close();
                                             throw new Exception(gubun + subErrMsg);
                                         }
 
-                                        if (dr2.Read())
+                                        if (dataReader.Read())
                                         {
-                                            noAcct = dr2["NEW_NO_ACCT"].ToString();
-                                            cdAcct = dr2["CD_ACCT"].ToString();
+                                            noAcct = dataReader["NEW_NO_ACCT"].ToString();
+                                            cdAcct = dataReader["CD_ACCT"].ToString();
                                             // Builds the same joined key that the account delete
                                             // and update match on. For example, store, "20150929"
                                             // and "008" joined in order.
                                             noAcctRef = cdStoreLoc + ymdBuyLoc + noAcct;
                                         }
 
-                                        dr2.Close();
+                                        dataReader.Close();
 
                                         // The entry cannot be written without an account code, so
                                         // the whole upload is rolled back.
@@ -696,17 +689,17 @@ namespace MART_PDA_SERVER
                                           "     AND  T1.YMD_BUY  = @ymdBuy";
                                     cmdFields = new String[] { "cdStore", "ymdBuy" };
                                     cmdValues = new String[] { cdStoreLoc, ymdBuyLoc };
-                                    dr2 = dbTools.DBExecuteDataReaderTrans(sql, cmdFields, cmdValues, con, tran, ref subErrCode, ref subErrMsg);
+                                    dataReader = dbTools.DBExecuteDataReaderTrans(sql, cmdFields, cmdValues, con, tran, ref subErrCode, ref subErrMsg);
 
                                     //sql문 오류
                                     if (subErrCode != "0000")
                                     {
-                                        if (!dr2.IsClosed) dr2.Close(); con.Close();
+                                        if (!dataReader.IsClosed) dataReader.Close(); con.Close();
                                         throw new Exception(gubun + subErrMsg);
                                     }
 
-                                    if (dr2.Read()) noBuyRef = dr2["NEW_NO_BUY"].ToString();
-                                    dr2.Close();
+                                    if (dataReader.Read()) noBuyRef = dataReader["NEW_NO_BUY"].ToString();
+                                    dataReader.Close();
 
                                     // The check comes after the number is read but before the
                                     // header insert, so a buy without a supplier rolls back the
@@ -887,17 +880,17 @@ namespace MART_PDA_SERVER
                                 // noBuyRef keeps the value set during header work for this buy,
                                 // even on rows after the first.
                                 cmdValues = new String[] { dr["cdStore"].ToString(), dr["ymdBuy"].ToString(), noBuyRef };
-                                dr2 = dbTools.DBExecuteDataReaderTrans(sql, cmdFields, cmdValues, con, tran, ref subErrCode, ref subErrMsg);
+                                dataReader = dbTools.DBExecuteDataReaderTrans(sql, cmdFields, cmdValues, con, tran, ref subErrCode, ref subErrMsg);
 
                                 //sql문 오류
                                 if (subErrCode != "0000")
                                 {
-                                    if (!dr2.IsClosed) dr2.Close(); con.Close();
+                                    if (!dataReader.IsClosed) dataReader.Close(); con.Close();
                                     throw new Exception(gubun + subErrMsg);
                                 }
 
-                                string newSeq = ""; if (dr2.Read()) newSeq = dr2["NEW_SEQ"].ToString();
-                                dr2.Close();
+                                string newSeq = ""; if (dataReader.Read()) newSeq = dataReader["NEW_SEQ"].ToString();
+                                dataReader.Close();
 
                                 sql = "  INSERT  INTO SL_BUY_D" +
                                       "          (CD_STORE," +
@@ -946,11 +939,11 @@ namespace MART_PDA_SERVER
                                 //단가도 수정하도록 처리
                                 if (dsStatus == "0")
                                 {
-                                    String sParaTempMaster = "";
+                                    String cdTrdplValue = "";
                                     // dsMaster "2" or "3" passes the supplier code. For the other
                                     // values the parameter is empty, and the CASE in SQL keeps the
                                     // existing CD_TRDPL.
-                                    if (dsMaster == "2" || dsMaster == "3") sParaTempMaster = cdTrdpl;
+                                    if (dsMaster == "2" || dsMaster == "3") cdTrdplValue = cdTrdpl;
 
                                     decimal hPrBuy = 0;
                                     decimal hPrSale = 0;
@@ -983,7 +976,7 @@ namespace MART_PDA_SERVER
                                           "     AND  CD_GOODS = @cdGoods";
                                     cmdFields = new String[] { "cdStore", "cdGoods", "dsMasterTemp", "nmGoods",
                                                                "cdTrdplValue", "prBuyValue", "prSaleValue", "prSaleProfitValue", "ymdBuy", "cdSawonChg" }; //20150103 추가
-                                    cmdValues = new String[] { dr["cdStore"].ToString(), dr["cdGoods"].ToString(), dsMaster, dr["nmGoods"].ToString(), sParaTempMaster,
+                                    cmdValues = new String[] { dr["cdStore"].ToString(), dr["cdGoods"].ToString(), dsMaster, dr["nmGoods"].ToString(), cdTrdplValue,
                                                                  hPrBuy.ToString(),
                                                                  hPrSale.ToString(),
                                                                  hPrSaleProfit.ToString(),
@@ -1011,12 +1004,12 @@ namespace MART_PDA_SERVER
                                           "     AND  T1.CD_GOODS = @cdGoods";
                                     cmdFields = new String[] { "cdStore", "cdTrdpl", "cdGoods" };
                                     cmdValues = new String[] { dr["cdStore"].ToString(), cdTrdpl, dr["cdGoods"].ToString() };
-                                    dr2 = dbTools.DBExecuteDataReaderTrans(sql, cmdFields, cmdValues, con, tran, ref subErrCode, ref subErrMsg);
+                                    dataReader = dbTools.DBExecuteDataReaderTrans(sql, cmdFields, cmdValues, con, tran, ref subErrCode, ref subErrMsg);
 
                                     //sql문 오류
                                     if (subErrCode != "0000")
                                     {
-                                        if (!dr2.IsClosed) dr2.Close(); con.Close();
+                                        if (!dataReader.IsClosed) dataReader.Close(); con.Close();
                                         throw new Exception(gubun + subErrMsg);
                                     }
 
@@ -1025,14 +1018,14 @@ namespace MART_PDA_SERVER
                                     String prBuyOld = "";
                                     String noBuyRcpOld = "";
 
-                                    if (dr2.Read())
+                                    if (dataReader.Read())
                                     {
                                         exists = true;
-                                        ymdBuyOld = dr2["YMD_BUY"].ToString();
-                                        prBuyOld = dr2["PR_BUY"].ToString();
-                                        noBuyRcpOld = dr2["NO_BUY_RCP"].ToString();
+                                        ymdBuyOld = dataReader["YMD_BUY"].ToString();
+                                        prBuyOld = dataReader["PR_BUY"].ToString();
+                                        noBuyRcpOld = dataReader["NO_BUY_RCP"].ToString();
                                     }
-                                    dr2.Close();
+                                    dataReader.Close();
 
                                     // The previous date, price and receipt number are kept in the
                                     // _OLD columns, so only one earlier purchase survives. A first
@@ -1100,10 +1093,10 @@ namespace MART_PDA_SERVER
                     else if (gubun == "[SALE_H]")
                     {
                         //20150603 실사중일때는 전송받지 못하도록
-                        String ymSilsaPDA = checkSilsa(con, tran, gubun, cdStore);
+                        String ymdSilsa = checkSilsa(con, tran, gubun, cdStore);
                         // A non-empty count month means a stock count is open, so the sale is
                         // refused and the loop stops. tempError carries the reason back.
-                        if (ymSilsaPDA != "")
+                        if (ymdSilsa != "")
                         {
                             tempError = "실사도중에는 판매를 저장 할 수 없습니다.[DATA_SKIP]";
                             break;
@@ -1111,7 +1104,7 @@ namespace MART_PDA_SERVER
                     }
                     else if (gubun == "[SALE_D]")
                     {
-                        SqlDataReader dr2 = null;
+                        SqlDataReader dataReader = null;
 
                         //20150929 마감월 처리
                         String ymOccur = basicModul.ToSubstring(dr["ymdSale"].ToString(), 0, 6);
@@ -1123,7 +1116,7 @@ namespace MART_PDA_SERVER
                         String noSeqLoc = dr["noSeq"].ToString();
 
                         String cdMbrships = "";
-                        String cdMember2 = "";
+                        String cdTrdplSale = "";
 
                         // noSale holds the key of the last sale whose header was written. The
                         // header is inserted once per store, date, POS and sequence, and every
@@ -1155,17 +1148,17 @@ namespace MART_PDA_SERVER
                                   "     AND  T1.NO_POS   = @noPos";
                             cmdFields = new String[] { "cdStore", "ymdSale", "noPos" };
                             cmdValues = new String[] { cdStoreLoc, ymdSaleLoc, noPosLoc };
-                            dr2 = dbTools.DBExecuteDataReaderTrans(sql, cmdFields, cmdValues, con, tran, ref subErrCode, ref subErrMsg);
+                            dataReader = dbTools.DBExecuteDataReaderTrans(sql, cmdFields, cmdValues, con, tran, ref subErrCode, ref subErrMsg);
 
                             //sql문 오류
                             if (subErrCode != "0000")
                             {
-                                if (!dr2.IsClosed) dr2.Close(); con.Close();
+                                if (!dataReader.IsClosed) dataReader.Close(); con.Close();
                                 throw new Exception(gubun + subErrMsg);
                             }
 
-                            if (dr2.Read()) noRcp = dr2["NEW_NO_RCP"].ToString();
-                            dr2.Close();
+                            if (dataReader.Read()) noRcp = dataReader["NEW_NO_RCP"].ToString();
+                            dataReader.Close();
 
 
                             sql = "  INSERT  INTO SL_SALE_H" +
@@ -1268,7 +1261,7 @@ namespace MART_PDA_SERVER
                             // A 10-character member code goes to CD_MEMBER, and a 6-character one
                             // goes to CD_TRDPL_SALE. Any other length leaves both empty.
                             if (drs[0]["cdMember"].ToString().Length == 10) cdMbrships = drs[0]["cdMember"].ToString(); else
-                                if (drs[0]["cdMember"].ToString().Length == 6) cdMember2 = drs[0]["cdMember"].ToString();
+                                if (drs[0]["cdMember"].ToString().Length == 6) cdTrdplSale = drs[0]["cdMember"].ToString();
                             // The ":image" suffix marks trustSignImage as binary for the helper.
                             // Its value is the uploaded signature text.
                             cmdFields = new String[] { "cdStore", "ymdSale", "noPos", "noRcp", "dsSale", "amtSale", "amtBuy", "amtCash", "amtCashRcp", "amtCard", "amtTrust", "dcSpc", "dcGoods", "dcMember",
@@ -1277,7 +1270,7 @@ namespace MART_PDA_SERVER
                                                         drs[0]["dsSale"].ToString(), addMinus + drs[0]["amtSale"].ToString(), addMinus + drs[0]["amtBuy"].ToString(), addMinus + drs[0]["amtCash"].ToString(), addMinus + drs[0]["amtCashRcp"].ToString(), addMinus + drs[0]["amtCard"].ToString(), addMinus + drs[0]["amtTrust"].ToString(), 
                                                         addMinus + drs[0]["dcSpc"].ToString(), addMinus + drs[0]["dcGoods"].ToString(), addMinus + drs[0]["dcMember"].ToString(), addMinus + drs[0]["dcReceipt"].ToString(), addMinus + drs[0]["dcCut"].ToString(), 
                                                         addMinus + drs[0]["amtDuty"].ToString(), addMinus + drs[0]["amtDutyFree"].ToString(), addMinus + drs[0]["amtTax"].ToString(), addMinus + drs[0]["amtBottle"].ToString(), 
-                                                        cdMbrships, drs[0]["cdSawon"].ToString(), drs[0]["dtSale"].ToString(), drs[0]["dtChange"].ToString(), cdMember2, drs[0]["signImage"].ToString()};
+                                                        cdMbrships, drs[0]["cdSawon"].ToString(), drs[0]["dtSale"].ToString(), drs[0]["dtChange"].ToString(), cdTrdplSale, drs[0]["signImage"].ToString()};
                             dbTools.DBExecuteSQLTrans(sql, cmdFields, cmdValues, con, tran, ref subErrCode, ref subErrMsg);
 
                             //sql문 오류
@@ -1419,12 +1412,12 @@ namespace MART_PDA_SERVER
                                      cmdFields = new String[] { "cdStore", "cdTrdpl", "cdGoods" };
                                      cmdValues = new String[] { dr["cdStore"].ToString(), cdTrdpl, dr["cdGoods"].ToString() };
 
-                                     dr2 = dbTools.DBExecuteDataReaderTrans(sql, cmdFields, cmdValues, con, tran, ref subErrCode, ref subErrMsg);
+                                     dataReader = dbTools.DBExecuteDataReaderTrans(sql, cmdFields, cmdValues, con, tran, ref subErrCode, ref subErrMsg);
 
                                      //sql문 오류
                                      if (subErrCode != "0000")
                                      {
-                                         if (!dr2.IsClosed) dr2.Close(); con.Close();
+                                         if (!dataReader.IsClosed) dataReader.Close(); con.Close();
                                          throw new Exception(gubun + subErrMsg);
                                      }
 
@@ -1433,14 +1426,14 @@ namespace MART_PDA_SERVER
                                      String prSaleOld = "";
                                      String noSaleRcpOld = "";
 
-                                     if (dr2.Read())
+                                     if (dataReader.Read())
                                      {
                                          exists = true;
-                                         ymdSaleOld = dr2["YMD_SALE"].ToString();
-                                         prSaleOld = dr2["PR_SALE"].ToString();
-                                         noSaleRcpOld = dr2["NO_SALE_RCP"].ToString();
+                                         ymdSaleOld = dataReader["YMD_SALE"].ToString();
+                                         prSaleOld = dataReader["PR_SALE"].ToString();
+                                         noSaleRcpOld = dataReader["NO_SALE_RCP"].ToString();
                                      }
-                                     dr2.Close();
+                                     dataReader.Close();
 
                                      if (exists)
                                      {

@@ -43,7 +43,6 @@ namespace MART_PDA_SERVER
 		private string parityStringEnd = "№";
 		private string sendRowString = "";
 
-		#region ...Custom..!!!
 		private DataTable dataTable;
 		private DataTable masterDataTable;
 		private DataGridView dataGridView;
@@ -55,7 +54,6 @@ namespace MART_PDA_SERVER
 		private TcpListener ServerTCPListner = null;
 		private Socket TCPListnerAcceptSocket = null;
 
-		#endregion
 		private Label portCapLabel;
 		protected Label portLabel;
 		protected Label noPdaLabel;
@@ -169,7 +167,7 @@ namespace MART_PDA_SERVER
 				if(ConnectedSockedCount < MaximumConnected) 
 					Interlocked.Increment(ref ConnectedSockedCount);
 				else 
-					ConnectedSockedCount = (long)1;				
+					ConnectedSockedCount = 1;				
 
 				// When every slot is taken, the accepted socket is closed, not stored, and gets no
 				// worker thread.
