@@ -127,8 +127,8 @@ namespace MART_PDA_SERVER
                 string[] sFieldValue = new string[6] { cdStore, ymdOrder, noOrder, ymdBuy, cdTrdpl, dsPrice  };
 
                 dataTable = dbTools.DBExecuteSQLDataTable(StaticClass.connectionString, sSql, sFieldName, sFieldValue, "listDataTable", ref sTransType, ref sMsg);
-                string cmdCD = "";
-                string cdH = "";
+                string compareValue = "";
+                string haveValue = "";
 
                 for (int i = 0; i < dataTable.Rows.Count; i++)
                 {
@@ -136,14 +136,14 @@ namespace MART_PDA_SERVER
                     // one goods line are adjacent. The special-price join can produce several rows
                     // per goods line, and this key identifies that line. Example: store 01, order
                     // date 20240105, order 0003, goods 8801 give "012024010500038801".
-                    cdH = dataTable.Rows[i]["CD_STORE"].ToString() + dataTable.Rows[i]["YMD_ORDER"].ToString() + dataTable.Rows[i]["NO_ORDER"].ToString() + dataTable.Rows[i]["CD_GOODS"].ToString();
+                    haveValue = dataTable.Rows[i]["CD_STORE"].ToString() + dataTable.Rows[i]["YMD_ORDER"].ToString() + dataTable.Rows[i]["NO_ORDER"].ToString() + dataTable.Rows[i]["CD_GOODS"].ToString();
 
                     // Only the first row of each key survives, which is the one with the lowest
                     // DS_SPC and then the lowest NO_SPC. That row decides which special price
                     // applies. Delete only marks the row, so the loop index and Rows.Count stay
                     // stable while the loop runs.
-                    if (cmdCD == cdH) dataTable.Rows[i].Delete();
-                    else cmdCD = cdH;
+                    if (compareValue == haveValue) dataTable.Rows[i].Delete();
+                    else compareValue = haveValue;
                 }
 
                 // This commits the marked deletions so that Rows.Count below excludes them.

@@ -22,9 +22,9 @@ namespace MART_PDA_SERVER
 		{
 			SqlDataReader reader	= null;
 			string strSql			= "";
-			string getRowCount		= "";
+			string errCode		= "";
 			string errMsg			= "";
-            string ymSilsa = "";
+            string ymdSilsa = "";
 
             strSql = "" +
             "  SELECT  YMD_SILSA " +
@@ -32,25 +32,24 @@ namespace MART_PDA_SERVER
             "  WHERE  CD_STORE = @cdStore " +
             "  ";
 
-            reader = dbTools.DBExecuteDataReaderTrans(strSql, new string[] { "cdStore" }, new string[] { cdStore }, sqlConnection, sqlTransaction, ref getRowCount, ref errMsg);
-            if (getRowCount != "0000")
+            reader = dbTools.DBExecuteDataReaderTrans(strSql, new string[] { "cdStore" }, new string[] { cdStore }, sqlConnection, sqlTransaction, ref errCode, ref errMsg);
+            if (errCode != "0000")
             {
                 if (!reader.IsClosed)
                     reader.Close();
                 sqlConnection.Close();
                 throw new Exception(gubun + errMsg);
             }
-            ymSilsa = "";
             if (reader.Read())
             {
                 if (reader["YMD_SILSA"].ToString() != "")
                 {
-                    ymSilsa = reader["YMD_SILSA"].ToString();
+                    ymdSilsa = reader["YMD_SILSA"].ToString();
                 }
             }
             reader.Close();
 
-            return ymSilsa;
+            return ymdSilsa;
 		}
 
 
@@ -64,7 +63,7 @@ namespace MART_PDA_SERVER
 		{
 			SqlDataReader reader = null;
 			string strSql = "";
-			string getRowCount = "";
+			string errCode = "";
 			string errMsg = "";
 
 			#region 재고 마감월 조회
@@ -75,8 +74,8 @@ namespace MART_PDA_SERVER
 			"      AND  YM_STOCK = @ymStock " +
 			"      AND  YN_CLOSE = 'Y' " +
 			"  ";
-			reader = dbTools.DBExecuteDataReaderTrans(strSql, new string[] { "cdStore", "ymStock" }, new string[] { dr["cdStore"].ToString(), closeMonth }, sqlConnection, sqlTransaction, ref getRowCount, ref errMsg);
-			if (getRowCount != "0000")
+			reader = dbTools.DBExecuteDataReaderTrans(strSql, new string[] { "cdStore", "ymStock" }, new string[] { dr["cdStore"].ToString(), closeMonth }, sqlConnection, sqlTransaction, ref errCode, ref errMsg);
+			if (errCode != "0000")
 			{
 				if (!reader.IsClosed)
 					reader.Close();
@@ -102,8 +101,8 @@ namespace MART_PDA_SERVER
                 "  WHERE  T1.CD_STORE = @cdStore " +
                 "  AND  T1.CD_KIND = '60' " +
                 "  AND  T1.NM_CODE1 = @closeMonth ";
-                reader = dbTools.DBExecuteDataReaderTrans(strSql, new string[] { "cdStore", "closeMonth" }, new string[] { dr["cdStore"].ToString(), closeMonth }, sqlConnection, sqlTransaction, ref getRowCount, ref errMsg);
-                if (getRowCount != "0000")
+                reader = dbTools.DBExecuteDataReaderTrans(strSql, new string[] { "cdStore", "closeMonth" }, new string[] { dr["cdStore"].ToString(), closeMonth }, sqlConnection, sqlTransaction, ref errCode, ref errMsg);
+                if (errCode != "0000")
                 {
                     if (!reader.IsClosed)
                         reader.Close();
@@ -112,11 +111,11 @@ namespace MART_PDA_SERVER
                 }
                 // A kind '60' code for closeMonth is added only once per store and month; an
                 // existing one is reused.
-                bool flag = false;
+                bool isExist = false;
                 if (reader.Read())
-                    flag = true;
+                    isExist = true;
                 reader.Close();
-                if (!flag)
+                if (!isExist)
                 {
                     // Next code is MAX+1, left-padded with zeros to four characters: 0012 gives
                     // "0013", and no rows at all gives "0001".
@@ -125,17 +124,17 @@ namespace MART_PDA_SERVER
                     "     FROM  MS_CODE T1 " +
                     "     WHERE  T1.CD_STORE = @cdStore " +
                     "      AND  T1.CD_KIND = '60' ";
-                    reader = dbTools.DBExecuteDataReaderTrans(strSql, new string[] { "cdStore" }, new string[] { dr["cdStore"].ToString() }, sqlConnection, sqlTransaction, ref getRowCount, ref errMsg);
-                    if (getRowCount != "0000")
+                    reader = dbTools.DBExecuteDataReaderTrans(strSql, new string[] { "cdStore" }, new string[] { dr["cdStore"].ToString() }, sqlConnection, sqlTransaction, ref errCode, ref errMsg);
+                    if (errCode != "0000")
                     {
                         if (!reader.IsClosed)
                             reader.Close();
                         sqlConnection.Close();
                         throw new Exception(gubun + errMsg);
                     }
-                    string df = "";
+                    string newCdCode = "";
                     if (reader.Read())
-                        df = reader["NEW_CD_CODE"].ToString();
+                        newCdCode = reader["NEW_CD_CODE"].ToString();
                     reader.Close();
 
                     strSql = "" +
@@ -145,8 +144,8 @@ namespace MART_PDA_SERVER
 
                     // NM_CODE1 holds the month, NM_CODE3 the id from dr, and DT_CHANGE the local
                     // time.
-                    dbTools.DBExecuteSQLTrans(strSql, new string[] { "cdStore", "cdCode", "nmCode1", "nmCode2", "nmCode3", "cdSawonChg", "dtChange" }, new string[] { dr["cdStore"].ToString(), df, closeMonth, "판매전표", dr["ymdBuy"].ToString(), dr["id"].ToString(), DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss")  }, sqlConnection, sqlTransaction, ref getRowCount, ref errMsg);
-                    if (getRowCount != "0000")
+                    dbTools.DBExecuteSQLTrans(strSql, new string[] { "cdStore", "cdCode", "nmCode1", "nmCode2", "nmCode3", "cdSawonChg", "dtChange" }, new string[] { dr["cdStore"].ToString(), newCdCode, closeMonth, "판매전표", dr["ymdBuy"].ToString(), dr["id"].ToString(), DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss")  }, sqlConnection, sqlTransaction, ref errCode, ref errMsg);
+                    if (errCode != "0000")
                     {
                         sqlConnection.Close();
                         throw new Exception(gubun + errMsg);
@@ -161,8 +160,8 @@ namespace MART_PDA_SERVER
 				"   WHERE  CD_STORE  = @cdStore " +
 				"     AND  YM_STOCK  > @ymStock " +
 				"  ";
-				dbTools.DBExecuteSQLTrans(strSql, new string[] { "cdStore", "ymStock" }, new string[] { dr["cdStore"].ToString(), closeMonth }, sqlConnection, sqlTransaction, ref getRowCount, ref errMsg);
-				if (getRowCount != "0000")
+				dbTools.DBExecuteSQLTrans(strSql, new string[] { "cdStore", "ymStock" }, new string[] { dr["cdStore"].ToString(), closeMonth }, sqlConnection, sqlTransaction, ref errCode, ref errMsg);
+				if (errCode != "0000")
 				{
 					sqlConnection.Close();
 					throw new Exception(gubun + errMsg);
@@ -174,8 +173,8 @@ namespace MART_PDA_SERVER
 				"   WHERE  CD_STORE  = @cdStore " +
 				"     AND  YM_STOCK  = @ymStock " +
 				"  ";
-				dbTools.DBExecuteSQLTrans(strSql, new string[] { "cdStore", "ymStock" }, new string[] { dr["cdStore"].ToString(), closeMonth }, sqlConnection, sqlTransaction, ref getRowCount, ref errMsg);
-				if (getRowCount != "0000")
+				dbTools.DBExecuteSQLTrans(strSql, new string[] { "cdStore", "ymStock" }, new string[] { dr["cdStore"].ToString(), closeMonth }, sqlConnection, sqlTransaction, ref errCode, ref errMsg);
+				if (errCode != "0000")
 				{
 					sqlConnection.Close();
 					throw new Exception(gubun + errMsg);
@@ -224,8 +223,8 @@ namespace MART_PDA_SERVER
                 }
 
 				// Fields are joined with '†', in the order time, gubun, PDA number, message.
-				string selectLog = dateTime + "†" + gubun + "†" + pdaNo + "†" + message;
-				basicModul.LogSave(selectLog, ".\\LOG_DATA\\", noPda);
+				string lineString = dateTime + "†" + gubun + "†" + pdaNo + "†" + message;
+				basicModul.LogSave(lineString, ".\\LOG_DATA\\", noPda);
 			}
 			catch
 			{

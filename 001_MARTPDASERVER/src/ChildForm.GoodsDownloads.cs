@@ -237,7 +237,7 @@ namespace MART_PDA_SERVER
                     + "              AND  T1.DS_SALE != 'V'"
                     + "          ) T3 ";
 
-                string sqlMessage = "";
+                string errCode = "";
                 string errMessage = "";
                 // Parameter names and values are matched by position, so both arrays have to stay
                 // in the same order.
@@ -247,10 +247,10 @@ namespace MART_PDA_SERVER
                 string[] parameterValues = new string[] { cdStore, ymdSale };
 
                 #region 간편보고서 정보 조회
-                dataTable = dbTools.DBExecuteSQLDataTable(StaticClass.connectionString, sql, parameterNames, parameterValues, "listDataTable", ref sqlMessage, ref errMessage);
+                dataTable = dbTools.DBExecuteSQLDataTable(StaticClass.connectionString, sql, parameterNames, parameterValues, "listDataTable", ref errCode, ref errMessage);
                 // "0000" is the success status from dbTools. Any other status is raised with the
                 // returned error text.
-                if (sqlMessage != "0000")
+                if (errCode != "0000")
                 {
                     throw new Exception(errMessage);
                 }
@@ -294,9 +294,9 @@ namespace MART_PDA_SERVER
 
                     tx = conn.BeginTransaction();
                 }
-                catch (Exception ex0)
+                catch (Exception ex)
                 {
-                    throw new Exception(ex0.Message);
+                    throw new Exception(ex.Message);
                 }
 
                 // CONF is read by character position: character 251 holds the sale-price validity
@@ -522,15 +522,15 @@ namespace MART_PDA_SERVER
                 // value.
                 parameterValues = new string[] { cdStore, expireDateSale, expireDateBuy, cdGoods, dsline, cdTrdpl, fixDateTime ?? "" };
 
-                string sqlMessage = "";
+                string errCode = "";
                 string errMessage = "";
                 #region 상품 정보 조회
                 // The query result goes into the shared dataTable field, so it is filled under the
                 // form's lock.
                 lock (this) 
                 {
-                    dataTable = dbTools.DBExecuteSQLDataTable(StaticClass.connectionString, sql, parameterNames, parameterValues, "listDataTable", ref sqlMessage, ref errMessage);     // 파라미터
-                    if (sqlMessage != "0000")
+                    dataTable = dbTools.DBExecuteSQLDataTable(StaticClass.connectionString, sql, parameterNames, parameterValues, "listDataTable", ref errCode, ref errMessage);     // 파라미터
+                    if (errCode != "0000")
                         throw new Exception(errMessage);
                 }
                 #endregion 상품 정보 조회
@@ -610,14 +610,14 @@ namespace MART_PDA_SERVER
                     + " ORDER BY T1.CD_GOODS, T1.CD_WAREHOUSE  ";
                 #endregion 실사내역 쿼리
 
-                string sqlMessage = "";
+                string errCode = "";
                 string errMessage = "";
                 string[] parameterNames = new string[] { "cdStore", "cdGoods", "cdWareHouse" };
                 string[] parameterValues = new string[] { cdStore, cdGoods, cdWareHouse };
 
                 #region 재고 정보 조회
-                dataTable = dbTools.DBExecuteSQLDataTable(StaticClass.connectionString, sql, parameterNames, parameterValues, "listDataTable", ref sqlMessage, ref errMessage);
-                if (sqlMessage != "0000")
+                dataTable = dbTools.DBExecuteSQLDataTable(StaticClass.connectionString, sql, parameterNames, parameterValues, "listDataTable", ref errCode, ref errMessage);
+                if (errCode != "0000")
                 {
                     throw new Exception(errMessage);
                 }
@@ -691,13 +691,13 @@ namespace MART_PDA_SERVER
                     + "       AND  T1.CD_GOODS = @cdGoods "
                     ;
 
-                string sqlMessage = "";
+                string errCode = "";
                 string errMessage = "";
                 string[] parameterNames = new string[] { "cdStore", "dsOrder", "cdGoods" };
                 string[] parameterValues = new string[] { cdStore, dsOrder, cdGoods };
 
-                dataTable = dbTools.DBExecuteSQLDataTable(StaticClass.connectionString, sql, parameterNames, parameterValues, "listDataTable", ref sqlMessage, ref errMessage);     // 파라미터
-                if (sqlMessage != "0000")
+                dataTable = dbTools.DBExecuteSQLDataTable(StaticClass.connectionString, sql, parameterNames, parameterValues, "listDataTable", ref errCode, ref errMessage);     // 파라미터
+                if (errCode != "0000")
                 {
                     throw new Exception(errMessage);
                 }
@@ -725,8 +725,8 @@ namespace MART_PDA_SERVER
         /// <param name="cdGoods">상품코드</param>
         private void slOrderRequestDeleteDB(string gubun, string dsOrder, string cdGoods)
         {
+            string errCode = "";
             string errMessage = "";
-            string message = "";
 
             // This removes every request row for the store, order type and goods code, so if more
             // than one row matches, all are deleted.
@@ -735,11 +735,9 @@ namespace MART_PDA_SERVER
             string[] parameterNames = new string[] { "cdStore", "dsOrder", "cdGoods" };
             string[] parameterValues = new string[] { cdStore, dsOrder, cdGoods };
 
-            // In this call the first ref argument receives the status code and the second the
-            // message, which is the reverse of the naming used elsewhere.
-            dbTools.DBExecuteSQL(StaticClass.connectionString, sql, parameterNames, parameterValues, ref errMessage, ref message);
-            if (errMessage != "0000")
-                throw new Exception(message);
+            dbTools.DBExecuteSQL(StaticClass.connectionString, sql, parameterNames, parameterValues, ref errCode, ref errMessage);
+            if (errCode != "0000")
+                throw new Exception(errMessage);
 
             // "[DELETE]" is sent after the delete whether or not any row matched.
             sendData(gubun + "[DELETE]");

@@ -43,9 +43,9 @@ namespace MART_PDA_SERVER
 
 				expression(gubun, noPda, "[다운로드]ROWCOUNT=" + nRowCount.ToString());
 			}
-			catch (Exception Ex)
+			catch (Exception ex)
 			{
-				throw (new Exception(Ex.Message));
+				throw (new Exception(ex.Message));
 			}
 		}
 	}

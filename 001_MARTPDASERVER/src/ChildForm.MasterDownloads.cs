@@ -41,7 +41,6 @@ namespace MART_PDA_SERVER
                 dbRowIndex++;
             }
             sendData(gubun + rowString);
-            rowString = "";
         }
 
         //TCP로 전송
@@ -71,11 +70,11 @@ namespace MART_PDA_SERVER
                     // Encoding.Unicode is UTF-16 little-endian with two bytes per character and no
                     // byte-order mark, so a 10-character frame becomes 20 bytes; the terminal must
                     // decode with the same encoding.
-                    byte[] temp_byte = Encoding.Unicode.GetBytes(strData);
+                    byte[] data = Encoding.Unicode.GetBytes(strData);
 
                     // tempError is cleared only after Send returns; if Send throws, the catch
                     // skips the reset and the message is tried again with the next send.
-                    TCPListnerAcceptSocket.Send(temp_byte, 0, temp_byte.Length, SocketFlags.None);
+                    TCPListnerAcceptSocket.Send(data, 0, data.Length, SocketFlags.None);
 
                     // 전송 후 에러메시지 초기화
                     tempError = "";

@@ -28,11 +28,9 @@ namespace MART_PDA_SERVER
             string pkMaster = "";
             string masDsBuy = "";
             string masCdTrdpl = "";
-            string masDsPrice = "";
             string masDsMinus = "";
             string masDsMaster = "";
             string masId = "";
-            string masNoDeviceChg = "";
             string masIsCuwDsMaster = "N";
             tempError = "";
 
@@ -153,9 +151,7 @@ namespace MART_PDA_SERVER
                             }
                             else
                             {
-                                string tempMsg = "중복신규상품SKIP" + gubun;
-                                string tempNo = noPda;
-                                expression(tempMsg, tempNo, rows["cdGoods"].ToString() + "|" + rows["nmGoods"].ToString() + "|" + rows["prBuy"].ToString() + "|" + rows["prSale"].ToString() + "|" + rows["dsTax"].ToString() + "|" + rows["cdClass"].ToString()); //기록
+                                expression("중복신규상품SKIP" + gubun, noPda, rows["cdGoods"].ToString() + "|" + rows["nmGoods"].ToString() + "|" + rows["prBuy"].ToString() + "|" + rows["prSale"].ToString() + "|" + rows["dsTax"].ToString() + "|" + rows["cdClass"].ToString()); //기록
                             }
                         }
                     }
@@ -336,11 +332,11 @@ namespace MART_PDA_SERVER
                     else if (gubun == "[BUY_D]")
                     {
                         SqlDataReader srS = null;
-                        string tempYmd = basicModul.ToSubstring(rows["ymdBuy"].ToString(), 0, 6);
+                        string ymOccur = basicModul.ToSubstring(rows["ymdBuy"].ToString(), 0, 6);
                         // checkCloseMonth receives the yyyymm prefix of the date, for example
                         // "202401" from "20240105". Per its comment, it throws for a closed month,
                         // and the throw rolls back the whole upload.
-                        checkCloseMonth(sqlCon, sqlTran, gubun, tempYmd, rows);     //닫힌 결산월이면 예외처리한다.
+                        checkCloseMonth(sqlCon, sqlTran, gubun, ymOccur, rows);     //닫힌 결산월이면 예외처리한다.
 
                         string cdStore = rows["cdStore"].ToString();
                         string ymdBuy = rows["ymdBuy"].ToString();
@@ -362,7 +358,6 @@ namespace MART_PDA_SERVER
                             }
                             masDsBuy = dr[0]["dsBuy"].ToString();
                             masCdTrdpl = dr[0]["cdTrdpl"].ToString();
-                            masDsPrice = dr[0]["dsPrice"].ToString();
                             // A purchase dsBuy of "1" or "9" is booked as negative. The minus sign
                             // is put in front of the text value, so "1500" becomes "-1500". This
                             // assumes the device never sends a value that already carries a sign
@@ -370,10 +365,9 @@ namespace MART_PDA_SERVER
                             masDsMinus = (masDsBuy == "1" || masDsBuy == "9") ? "-" : "";
                             masDsMaster = dr[0]["dsMaster"].ToString();
                             masId = dr[0]["id"].ToString();
-                            masNoDeviceChg = dr[0]["noDeviceChg"].ToString();
 
                             // 발주번호로 매입번호(NO_BUY_REF)를 구하여준다.
-                            string newNoBuyRef = "";
+                            string noBuyRefOffline = "";
                             // A purchase number is taken from an existing order only when the
                             // server is offline or the device sent seq "0000". Online uploads with
                             // a real seq already have their SL_BUY_H header written by the device.
@@ -400,7 +394,7 @@ namespace MART_PDA_SERVER
                                     }
                                     if (srS.Read())
                                     {
-                                        newNoBuyRef = srS["NO_BUY_REF"].ToString();
+                                        noBuyRefOffline = srS["NO_BUY_REF"].ToString();
                                     }
                                     srS.Close();
                                 }
@@ -412,7 +406,7 @@ namespace MART_PDA_SERVER
                             // masIsCuwDsMaster becomes "Y". In that case the header, the payment
                             // ledger and every detail row of this master are skipped, so uploading
                             // the same order twice does not book the purchase twice.
-                            if (newNoBuyRef != "" && (dsline == "[OFFLINE]" || (dsline == "[ONLINE]" && seq == "0000")))
+                            if (noBuyRefOffline != "" && (dsline == "[OFFLINE]" || (dsline == "[ONLINE]" && seq == "0000")))
                             {
                                 masIsCuwDsMaster = "Y";
                             }
@@ -720,9 +714,9 @@ namespace MART_PDA_SERVER
                             // Only lines with a positive quantity are stored. Zero and negative
                             // quantities from the device are dropped. The sign for returns is
                             // added only afterwards.
-                            int amtCount = basicModul.ToInt(rows["qtyBuy"], 0);
+                            int qtyBuy = basicModul.ToInt(rows["qtyBuy"], 0);
                             #region "매입 상세 DataBase Insert 부분"
-                            if (amtCount > 0)
+                            if (qtyBuy > 0)
                             {
                                 // Line SEQ is the maximum within the purchase + 1. It is re-read
                                 // for every line, so lines that share one header are numbered one
@@ -946,16 +940,16 @@ namespace MART_PDA_SERVER
                     else if (gubun == "[SALE_D]")
                     {
                         SqlDataReader srS = null;
-                        string tempYmd = basicModul.ToSubstring(rows["ymdSale"].ToString(), 0, 6);
-                        checkCloseMonth(sqlCon, sqlTran, gubun, tempYmd, rows);     //닫힌 결산월이면 예외처리한다.
+                        string ymOccur = basicModul.ToSubstring(rows["ymdSale"].ToString(), 0, 6);
+                        checkCloseMonth(sqlCon, sqlTran, gubun, ymOccur, rows);     //닫힌 결산월이면 예외처리한다.
 
                         string cdStore = rows["cdStore"].ToString();
                         string ymdSale = rows["ymdSale"].ToString();
                         string noPos = rows["noPos"].ToString();
                         string noSeq = rows["noSeq"].ToString();
 
-                        string msTemp1 = "";
-                        string msTemp2 = "";
+                        string cdMember = "";
+                        string cdTrdplSale = "";
 
                         if (pkMaster != cdStore + ymdSale + noPos + noSeq)
                         {
@@ -1000,12 +994,12 @@ namespace MART_PDA_SERVER
                             // The member code is split by length. A 10-character code goes to
                             // CD_MEMBER, a 6-character code goes to CD_TRDPL_SALE, and any other
                             // length stores neither. Both temporaries are reset for each detail
-                            // row, so on later details of the same receipt msTemp1 is always
+                            // row, so on later details of the same receipt cdMember is always
                             // empty.
                             if (dr[0]["cdMember"].ToString().Length == 10)
-                                msTemp1 = dr[0]["cdMember"].ToString();
+                                cdMember = dr[0]["cdMember"].ToString();
                             else if (dr[0]["cdMember"].ToString().Length == 6)
-                                msTemp2 = dr[0]["cdMember"].ToString();
+                                cdTrdplSale = dr[0]["cdMember"].ToString();
                             // The ":image" suffix on the last column name appears to tell dbTools
                             // to bind the signature as an image parameter.
                             saveCols = new string[] { "cdStore", "ymdSale", "noPos", "noRcp", "dsSale", "amtSale", "amtBuy", "amtCash", "amtCashRcp", "amtCard", "amtTrust", "dcSpc", "dcGoods", "dcMember", "dcReceipt", "dcCut", "amtDuty", "amtDutyFree", "amtTax", "amtBottle", "cdMember", "cdSawon", "dtSale", "dtChange", "cdTrdplSale", "trustSignImage:image" };
@@ -1029,11 +1023,11 @@ namespace MART_PDA_SERVER
                                                               masDsMinus + dr[0]["amtDutyFree"].ToString(),
                                                               masDsMinus + dr[0]["amtTax"].ToString(),
                                                               masDsMinus + dr[0]["amtBottle"].ToString(),
-                                                              msTemp1, 
+                                                              cdMember, 
                                                               dr[0]["cdSawon"].ToString(),
                                                               dr[0]["dtSale"].ToString(),
                                                               dr[0]["dtChange"].ToString(),
-                                                              msTemp2,
+                                                              cdTrdplSale,
                                                               dr[0]["signImage"].ToString()
                                                    }; //크기10자리이면 무조건 회원카드번호,지류회원에서 사용
                             dbTools.DBExecuteSQLTrans(msql, saveCols, saveVals, sqlCon, sqlTran, ref result, ref msg); //저장시키고
