@@ -11,8 +11,6 @@ using System.Threading;
 
 namespace MART_PDA_SERVER
 {
-    #region [클라이언트폼 ]
-
     partial class MainForm
     {
         /// <summary>
@@ -40,7 +38,7 @@ namespace MART_PDA_SERVER
                     if (length > 0)
                     {
                         string S = null;
-                        string M = "";
+                        string gubun = "";
 
                         // Encoding 클래스를 이용해 보낸 메세지를 유니코드로 인코딩한후  string타입으로 변환해서
                         //S에 담기 
@@ -79,7 +77,7 @@ namespace MART_PDA_SERVER
                             //PDA 입고 - 기초물품 - inputGoods 송수신 [INPUTGOODS] - DB insert
                             else if (S.Trim().IndexOf("[INPUTGOODS]") >= 0)
                             {
-                                M = "[INPUTGOODS]"; S = S.Replace(M, "");
+                                gubun = "[INPUTGOODS]"; S = S.Replace(gubun, "");
                                 if (S.IndexOf("ROWCOUNT") >= 0)
                                 {
                                     dbRowLength = basicModul.ToInt(S.Replace("ROWCOUNT="
@@ -102,8 +100,8 @@ namespace MART_PDA_SERVER
 
                                     dbRowIndex = 0;
 
-                                    sendData(M + dbRowIndex.ToString());
-                                    expression(M, noPda, "[업로드]ROWCOUNT=" + dbRowLength);
+                                    sendData(gubun + dbRowIndex.ToString());
+                                    expression(gubun, noPda, "[업로드]ROWCOUNT=" + dbRowLength);
                                 }
                                 else
                                 {
@@ -122,10 +120,10 @@ namespace MART_PDA_SERVER
                                         dbRowIndex += rowStringLength;
                                         if (dbRowIndex >= dbRowLength) dbRowIndex = dbRowLength;
 
-                                        if (dbRowIndex == dbRowLength) parseDB(M);
+                                        if (dbRowIndex == dbRowLength) parseDB(gubun);
                                         else
                                         {
-                                            sendData(M += dbRowIndex.ToString());
+                                            sendData(gubun + dbRowIndex.ToString());
                                         }
                                     }
                                 }
@@ -135,7 +133,7 @@ namespace MART_PDA_SERVER
                             //PDA 입고 - 발주 ORDER 송수신 [ORDER] - DB insert
                             else if (S.Trim().IndexOf("[ORDER]") >= 0)
                             {
-                                M = "[ORDER]"; S = S.Replace(M, "");
+                                gubun = "[ORDER]"; S = S.Replace(gubun, "");
                                 if (S.IndexOf("ROWCOUNT") >= 0)
                                 {
                                     dbRowLength = basicModul.ToInt(S.Replace("ROWCOUNT="
@@ -155,8 +153,8 @@ namespace MART_PDA_SERVER
 
                                     dbRowIndex = 0;
 
-                                    sendData(M + dbRowIndex.ToString());
-                                    expression(M, noPda, "[업로드]ROWCOUNT=" + dbRowLength);
+                                    sendData(gubun + dbRowIndex.ToString());
+                                    expression(gubun, noPda, "[업로드]ROWCOUNT=" + dbRowLength);
                                 }
                                 else
                                 {
@@ -175,10 +173,10 @@ namespace MART_PDA_SERVER
                                         dbRowIndex += rowStringLength;
                                         if (dbRowIndex >= dbRowLength) dbRowIndex = dbRowLength;
 
-                                        if (dbRowIndex == dbRowLength) parseDB(M);
+                                        if (dbRowIndex == dbRowLength) parseDB(gubun);
                                         else
                                         {
-                                            sendData(M += dbRowIndex.ToString());
+                                            sendData(gubun + dbRowIndex.ToString());
                                         }
                                     }
                                 }
@@ -188,7 +186,7 @@ namespace MART_PDA_SERVER
                             //PDA 입고 - 낱개상품명 UNITAMT   nmGoods 송수신 [UNITAMT] - DB insert
                             else if (S.Trim().IndexOf("[UNITAMT]") >= 0)
                             {
-                                M = "[UNITAMT]"; S = S.Replace(M, "");
+                                gubun = "[UNITAMT]"; S = S.Replace(gubun, "");
                                 if (S.IndexOf("ROWCOUNT") >= 0)
                                 {
                                     dbRowLength = basicModul.ToInt(S.Replace("ROWCOUNT="
@@ -214,8 +212,8 @@ namespace MART_PDA_SERVER
 
                                     dbRowIndex = 0;
 
-                                    sendData(M + dbRowIndex.ToString());
-                                    expression(M, noPda, "[업로드]ROWCOUNT=" + dbRowLength);
+                                    sendData(gubun + dbRowIndex.ToString());
+                                    expression(gubun, noPda, "[업로드]ROWCOUNT=" + dbRowLength);
                                 }
                                 else
                                 {
@@ -234,10 +232,10 @@ namespace MART_PDA_SERVER
                                         dbRowIndex += rowStringLength;
                                         if (dbRowIndex >= dbRowLength) dbRowIndex = dbRowLength;
 
-                                        if (dbRowIndex == dbRowLength) parseDB(M);
+                                        if (dbRowIndex == dbRowLength) parseDB(gubun);
                                         else
                                         {
-                                            sendData(M += dbRowIndex.ToString());
+                                            sendData(gubun + dbRowIndex.ToString());
                                         }
                                     }
                                 }
@@ -247,7 +245,7 @@ namespace MART_PDA_SERVER
                             //PDA 입고 - 재고물품 SILSA 송수신 [SILSA] - DB insert
                             else if (S.Trim().IndexOf("[SILSA]") >= 0)
                             {
-                                M = "[SILSA]"; S = S.Replace(M, "");
+                                gubun = "[SILSA]"; S = S.Replace(gubun, "");
                                 if (S.IndexOf("ROWCOUNT") >= 0)
                                 {
                                     dbRowLength = basicModul.ToInt(S.Replace("ROWCOUNT="
@@ -270,8 +268,8 @@ namespace MART_PDA_SERVER
 
                                     dbRowIndex = 0;
 
-                                    sendData(M + dbRowIndex.ToString());
-                                    expression(M, noPda, "[업로드]ROWCOUNT=" + dbRowLength);
+                                    sendData(gubun + dbRowIndex.ToString());
+                                    expression(gubun, noPda, "[업로드]ROWCOUNT=" + dbRowLength);
                                 }
                                 else
                                 {
@@ -290,10 +288,10 @@ namespace MART_PDA_SERVER
                                         dbRowIndex += rowStringLength;
                                         if (dbRowIndex >= dbRowLength) dbRowIndex = dbRowLength;
 
-                                        if (dbRowIndex == dbRowLength) parseDB(M);
+                                        if (dbRowIndex == dbRowLength) parseDB(gubun);
                                         else
                                         {
-                                            sendData(M += dbRowIndex.ToString());
+                                            sendData(gubun + dbRowIndex.ToString());
                                         }
                                     }
                                 }
@@ -303,7 +301,7 @@ namespace MART_PDA_SERVER
                             //PDA 입고 - 매입 BUY_H 송수신 [BUY_H] - DB insert
                             else if (S.Trim().IndexOf("[BUY_H]") >= 0)
                             {
-                                M = "[BUY_H]"; S = S.Replace(M, "");
+                                gubun = "[BUY_H]"; S = S.Replace(gubun, "");
                                 if (S.IndexOf("ROWCOUNT") >= 0)
                                 {
                                     dbRowLength = basicModul.ToInt(S.Replace("ROWCOUNT="
@@ -335,8 +333,8 @@ namespace MART_PDA_SERVER
 
                                     dbRowIndex = 0;
 
-                                    sendData(M + dbRowIndex.ToString());
-                                    expression(M, noPda, "[업로드]ROWCOUNT=" + dbRowLength);
+                                    sendData(gubun + dbRowIndex.ToString());
+                                    expression(gubun, noPda, "[업로드]ROWCOUNT=" + dbRowLength);
                                 }
                                 else
                                 {
@@ -356,10 +354,10 @@ namespace MART_PDA_SERVER
 
                                         if (dbRowIndex >= dbRowLength) dbRowIndex = dbRowLength;
 
-                                        if (dbRowIndex == dbRowLength) parseDB(M);
+                                        if (dbRowIndex == dbRowLength) parseDB(gubun);
                                         else
                                         {
-                                            sendData(M += dbRowIndex.ToString());
+                                            sendData(gubun + dbRowIndex.ToString());
                                         }
                                     }
                                 }
@@ -369,7 +367,7 @@ namespace MART_PDA_SERVER
                             //PDA 입고 - 매입 BUY_D 송수신 [BUY_D] - DB insert
                             else if (S.Trim().IndexOf("[BUY_D]") >= 0)
                             {
-                                M = "[BUY_D]"; S = S.Replace(M, "");
+                                gubun = "[BUY_D]"; S = S.Replace(gubun, "");
                                 if (S.IndexOf("ROWCOUNT") >= 0)
                                 {
                                     dbRowLength = basicModul.ToInt(S.Replace("ROWCOUNT="
@@ -403,8 +401,8 @@ namespace MART_PDA_SERVER
 
                                     dbRowIndex = 0;
 
-                                    sendData(M + dbRowIndex.ToString());
-                                    expression(M, noPda, "[업로드]ROWCOUNT=" + dbRowLength);
+                                    sendData(gubun + dbRowIndex.ToString());
+                                    expression(gubun, noPda, "[업로드]ROWCOUNT=" + dbRowLength);
                                 }
                                 else
                                 {
@@ -423,10 +421,10 @@ namespace MART_PDA_SERVER
                                         dbRowIndex += rowStringLength;
                                         if (dbRowIndex >= dbRowLength) dbRowIndex = dbRowLength;
 
-                                        if (dbRowIndex == dbRowLength) parseDB(M);
+                                        if (dbRowIndex == dbRowLength) parseDB(gubun);
                                         else
                                         {
-                                            sendData(M += dbRowIndex.ToString());
+                                            sendData(gubun + dbRowIndex.ToString());
                                         }
                                     }
                                 }
@@ -436,7 +434,7 @@ namespace MART_PDA_SERVER
                             //PDA 판매 - 매입 SALE_H 송수신 [SALE_H] - DB insert
                             else if (S.Trim().IndexOf("[SALE_H]") >= 0)
                             {
-                                M = "[SALE_H]"; S = S.Replace(M, "");
+                                gubun = "[SALE_H]"; S = S.Replace(gubun, "");
                                 if (S.IndexOf("ROWCOUNT") >= 0)
                                 {
                                     rowStringLength = 1;
@@ -475,8 +473,8 @@ namespace MART_PDA_SERVER
 
                                     dbRowIndex = 0;
 
-                                    sendData(M + dbRowIndex.ToString());
-                                    expression(M, noPda, "[업로드]ROWCOUNT=" + dbRowLength);
+                                    sendData(gubun + dbRowIndex.ToString());
+                                    expression(gubun, noPda, "[업로드]ROWCOUNT=" + dbRowLength);
                                 }
                                 else
                                 {
@@ -496,10 +494,10 @@ namespace MART_PDA_SERVER
                                         dbRowIndex += rowStringLength;
                                         if (dbRowIndex >= dbRowLength) dbRowIndex = dbRowLength;
 
-                                        if (dbRowIndex == dbRowLength) parseDB(M);
+                                        if (dbRowIndex == dbRowLength) parseDB(gubun);
                                         else
                                         {
-                                            sendData(M += dbRowIndex.ToString());
+                                            sendData(gubun + dbRowIndex.ToString());
                                         }
                                     }
                                 }
@@ -509,7 +507,7 @@ namespace MART_PDA_SERVER
                             //PDA 판매 - 매입 SALE_D 송수신 [SALE_D] - DB insert
                             else if (S.Trim().IndexOf("[SALE_D]") >= 0)
                             {
-                                M = "[SALE_D]"; S = S.Replace(M, "");
+                                gubun = "[SALE_D]"; S = S.Replace(gubun, "");
                                 if (S.IndexOf("ROWCOUNT") >= 0)
                                 {
                                     rowStringLength = 20;
@@ -555,8 +553,8 @@ namespace MART_PDA_SERVER
 
                                     dbRowIndex = 0;
 
-                                    sendData(M + dbRowIndex.ToString());
-                                    expression(M, noPda, "[업로드]ROWCOUNT=" + dbRowLength);
+                                    sendData(gubun + dbRowIndex.ToString());
+                                    expression(gubun, noPda, "[업로드]ROWCOUNT=" + dbRowLength);
                                 }
                                 else
                                 {
@@ -575,10 +573,10 @@ namespace MART_PDA_SERVER
                                         dbRowIndex += rowStringLength;
                                         if (dbRowIndex >= dbRowLength) dbRowIndex = dbRowLength;
 
-                                        if (dbRowIndex == dbRowLength) parseDB(M);
+                                        if (dbRowIndex == dbRowLength) parseDB(gubun);
                                         else
                                         {
-                                            sendData(M += dbRowIndex.ToString());
+                                            sendData(gubun + dbRowIndex.ToString());
                                         }
                                     }
                                 }
@@ -588,7 +586,7 @@ namespace MART_PDA_SERVER
                             //PDA 판매 - 상자에 든 상품  BOXGOODS  송수신 [BOXGOODS] - DB insert
                             else if (S.Trim().IndexOf("[BOXGOODS]") >= 0)
                             {
-                                M = "[BOXGOODS]"; S = S.Replace(M, "");
+                                gubun = "[BOXGOODS]"; S = S.Replace(gubun, "");
                                 if (S.IndexOf("ROWCOUNT") >= 0)
                                 {
                                     rowStringLength = 20;
@@ -608,8 +606,8 @@ namespace MART_PDA_SERVER
 
                                     dbRowIndex = 0;
 
-                                    sendData(M + dbRowIndex.ToString());
-                                    expression(M, noPda, "[업로드]ROWCOUNT=" + dbRowLength);
+                                    sendData(gubun + dbRowIndex.ToString());
+                                    expression(gubun, noPda, "[업로드]ROWCOUNT=" + dbRowLength);
                                 }
                                 else
                                 {
@@ -628,10 +626,10 @@ namespace MART_PDA_SERVER
                                         dbRowIndex += rowStringLength;
                                         if (dbRowIndex >= dbRowLength) dbRowIndex = dbRowLength;
 
-                                        if (dbRowIndex == dbRowLength) parseDB(M);
+                                        if (dbRowIndex == dbRowLength) parseDB(gubun);
                                         else
                                         {
-                                            sendData(M += dbRowIndex.ToString());
+                                            sendData(gubun + dbRowIndex.ToString());
                                         }
                                     }
                                 }
@@ -641,7 +639,7 @@ namespace MART_PDA_SERVER
                             //PDA 판매 - 수량할인 SPC 상품명 nmGoods 송수신 [SPC] - DB insert
                             else if (S.Trim().IndexOf("[SPC]") >= 0)
                             {
-                                M = "[SPC]"; S = S.Replace(M, "");
+                                gubun = "[SPC]"; S = S.Replace(gubun, "");
                                 if (S.IndexOf("ROWCOUNT") >= 0)
                                 {
                                     dbRowLength = basicModul.ToInt(S.Replace("ROWCOUNT="
@@ -660,8 +658,8 @@ namespace MART_PDA_SERVER
 
                                     dbRowIndex = 0;
 
-                                    sendData(M + dbRowIndex.ToString());
-                                    expression(M, noPda, "[업로드]ROWCOUNT=" + dbRowLength);
+                                    sendData(gubun + dbRowIndex.ToString());
+                                    expression(gubun, noPda, "[업로드]ROWCOUNT=" + dbRowLength);
                                 }
                                 else
                                 {
@@ -680,10 +678,10 @@ namespace MART_PDA_SERVER
                                         dbRowIndex += rowStringLength;
                                         if (dbRowIndex >= dbRowLength) dbRowIndex = dbRowLength;
 
-                                        if (dbRowIndex == dbRowLength) parseDB(M);
+                                        if (dbRowIndex == dbRowLength) parseDB(gubun);
                                         else
                                         {
-                                            sendData(M += dbRowIndex.ToString());
+                                            sendData(gubun + dbRowIndex.ToString());
                                         }
                                     }
                                 }
@@ -693,7 +691,7 @@ namespace MART_PDA_SERVER
                             //PDA 판매 - 인쇄용 바코드 BARCODE -ymdInsert, quantity, iSmall  송수신 [BARCODE] - DB insert
                             else if (S.Trim().IndexOf("[BARCODE]") >= 0)
                             {
-                                M = "[BARCODE]"; S = S.Replace(M, "");
+                                gubun = "[BARCODE]"; S = S.Replace(gubun, "");
                                 if (S.IndexOf("ROWCOUNT") >= 0)
                                 {
                                     dbRowLength = basicModul.ToInt(S.Replace("ROWCOUNT="
@@ -714,8 +712,8 @@ namespace MART_PDA_SERVER
 
                                     dbRowIndex = 0;
 
-                                    sendData(M + dbRowIndex.ToString());
-                                    expression(M, noPda, "[업로드]ROWCOUNT=" + dbRowLength);
+                                    sendData(gubun + dbRowIndex.ToString());
+                                    expression(gubun, noPda, "[업로드]ROWCOUNT=" + dbRowLength);
                                 }
                                 else
                                 {
@@ -734,10 +732,10 @@ namespace MART_PDA_SERVER
                                         dbRowIndex += rowStringLength;
                                         if (dbRowIndex >= dbRowLength) dbRowIndex = dbRowLength;
 
-                                        if (dbRowIndex == dbRowLength) parseDB(M);
+                                        if (dbRowIndex == dbRowLength) parseDB(gubun);
                                         else
                                         {
-                                            sendData(M += dbRowIndex.ToString());
+                                            sendData(gubun + dbRowIndex.ToString());
                                         }
                                     }
                                 }
@@ -747,7 +745,7 @@ namespace MART_PDA_SERVER
                             //PDA 전송 완료 확인 송수신 [COMPLETE] - 수신확인이 완료되면 오류메시지 송신
                             else if (S.Trim().IndexOf("[COMPLETE]") >= 0)
                             {
-                                M = "[COMPLETE]"; string sql = M + alertMessage; alertMessage = ""; sendData(sql);
+                                gubun = "[COMPLETE]"; string msg = gubun + alertMessage; alertMessage = ""; sendData(msg);
                             }
                             #endregion
                             #region [PDA 업로드 종료 송수신]
@@ -788,26 +786,26 @@ namespace MART_PDA_SERVER
                             //PDA 기초정보 - 코드 MS_CODE 발송
                             else if (S.Trim().IndexOf("[MS_CODE]") >= 0)
                             {
-                                M = "[MS_CODE]";
+                                gubun = "[MS_CODE]";
                                 if (S.Trim().IndexOf("ROWCOUNT") >= 0)
                                 {
                                     ///[CD_KIND=XXXX]
-                                    string getString1 = "[CD_KIND=";
-                                    int start = S.IndexOf(getString1);
+                                    string cdKindKey = "[CD_KIND=";
+                                    int start = S.IndexOf(cdKindKey);
                                     string cdKind = "";
                                     if (start >= 0)
                                     {
-                                        int begin = S.IndexOf(getString1) + getString1.Length;
+                                        int begin = S.IndexOf(cdKindKey) + cdKindKey.Length;
                                         int end = S.IndexOf("]", begin);
                                         cdKind = S.Substring(begin, end - begin);
                                     }
-                                    msCodeDB(M, cdKind);
+                                    msCodeDB(gubun, cdKind);
                                 }
                                 else
                                 {
                                     //원했던 데이터 수신 완료 후 요청 들어오면 send
-                                    dbRowIndex = basicModul.ToInt(S.Trim().Replace(M, ""));
-                                    sendRow(M);
+                                    dbRowIndex = basicModul.ToInt(S.Trim().Replace(gubun, ""));
+                                    sendRow(gubun);
                                 }
                             }
                             #endregion
@@ -815,12 +813,12 @@ namespace MART_PDA_SERVER
                             //PDA 기초정보 - 매장 MS_STORE 발송
                             else if (S.Trim().IndexOf("[MS_STORE]") >= 0)
                             {
-                                M = "[MS_STORE]";
-                                if (S.Trim().IndexOf("ROWCOUNT") >= 0) msStoreDB(M);
+                                gubun = "[MS_STORE]";
+                                if (S.Trim().IndexOf("ROWCOUNT") >= 0) msStoreDB(gubun);
                                 else
                                 {
-                                    dbRowIndex = basicModul.ToInt(S.Trim().Replace(M, ""));
-                                    sendRow(M);
+                                    dbRowIndex = basicModul.ToInt(S.Trim().Replace(gubun, ""));
+                                    sendRow(gubun);
                                 }
                             }
                             #endregion
@@ -828,36 +826,36 @@ namespace MART_PDA_SERVER
                             //PDA 기초정보 - 거래처 MS_TRD 발송
                             else if (S.Trim().IndexOf("[MS_TRD]") >= 0)
                             {
-                                M = "[MS_TRD]";
+                                gubun = "[MS_TRD]";
                                 if (S.Trim().IndexOf("ROWCOUNT") >= 0)
                                 {
                                     ///[CD_TRDPL=XXXX]
-                                    string getString1 = "[CD_TRDPL=";
-                                    int start = S.IndexOf(getString1);
+                                    string cdTrdplKey = "[CD_TRDPL=";
+                                    int start = S.IndexOf(cdTrdplKey);
                                     string cdTrdpl = "";
                                     if (start >= 0)
                                     {
-                                        int begin = S.IndexOf(getString1) + getString1.Length;
+                                        int begin = S.IndexOf(cdTrdplKey) + cdTrdplKey.Length;
                                         int end = S.IndexOf("]", begin);
                                         cdTrdpl = S.Substring(begin, end - begin);
                                     }
 
-                                    string getString2 = "[DS_TRDPL=";
+                                    string dsTrdplKey = "[DS_TRDPL=";
                                     string dsTrdpl = "";
-                                    start = S.IndexOf(getString2);
+                                    start = S.IndexOf(dsTrdplKey);
                                     if (start >= 0)
                                     {
-                                        int begin = S.IndexOf(getString2) + getString2.Length;
+                                        int begin = S.IndexOf(dsTrdplKey) + dsTrdplKey.Length;
                                         int end = S.IndexOf("]", begin);
                                         dsTrdpl = S.Substring(begin, end - begin);
                                     }
 
-                                    msTrdDB(M, cdTrdpl, dsTrdpl);
+                                    msTrdDB(gubun, cdTrdpl, dsTrdpl);
                                 }
                                 else
                                 {
-                                    dbRowIndex = basicModul.ToInt(S.Trim().Replace(M, ""));
-                                    sendRow(M);
+                                    dbRowIndex = basicModul.ToInt(S.Trim().Replace(gubun, ""));
+                                    sendRow(gubun);
                                 }
                             }
                             #endregion
@@ -865,19 +863,19 @@ namespace MART_PDA_SERVER
                             //PDA 기초정보 - 회원 MS_MEMBER 발송
                             else if (S.Trim().IndexOf("[MS_MEMBER]") >= 0)
                             {
-                                M = "[MS_MEMBER]";
+                                gubun = "[MS_MEMBER]";
                                 if (S.Trim().IndexOf("ROWCOUNT") >= 0)
                                 {
-                                    if (S.Trim().IndexOf("[TRD_01]") >= 0) msMemberDB(M, "0");
-                                    else if (S.Trim().IndexOf("[TRD_02]") >= 0) msMemberDB(M, "1");
-                                    else if (S.Trim().IndexOf("[TRD_03]") >= 0) msMemberDB(M, "2");
+                                    if (S.Trim().IndexOf("[TRD_01]") >= 0) msMemberDB(gubun, "0");
+                                    else if (S.Trim().IndexOf("[TRD_02]") >= 0) msMemberDB(gubun, "1");
+                                    else if (S.Trim().IndexOf("[TRD_03]") >= 0) msMemberDB(gubun, "2");
 
                                     S = S.Replace("[TRD_01]","").Replace("[TRD_02]","");
                                 }
                                 else
                                 {
-                                    dbRowIndex = basicModul.ToInt(S.Trim().Replace(M, ""));
-                                    sendRow(M);
+                                    dbRowIndex = basicModul.ToInt(S.Trim().Replace(gubun, ""));
+                                    sendRow(gubun);
                                 }
                             }
                             #endregion
@@ -885,36 +883,36 @@ namespace MART_PDA_SERVER
                             //PDA 기초정보 - 사원 MS_SAWON 발송
                             else if (S.Trim().IndexOf("[MS_SAWON]") >= 0)
                             {
-                                M = "[MS_SAWON]";
+                                gubun = "[MS_SAWON]";
                                 if (S.Trim().IndexOf("ROWCOUNT") >= 0)
                                 {
                                     //PDA_GUBUN=XXXXX
-                                    string getString1 = "[PDA_GUBUN=";
-                                    int start = S.IndexOf(getString1);
+                                    string pdaGubunKey = "[PDA_GUBUN=";
+                                    int start = S.IndexOf(pdaGubunKey);
                                     string pdaGubun = "";
                                     if (start >= 0)
                                     {
-                                        int begin = S.IndexOf(getString1) + getString1.Length;
+                                        int begin = S.IndexOf(pdaGubunKey) + pdaGubunKey.Length;
                                         int end = S.IndexOf("]", begin);
                                         pdaGubun = S.Substring(begin, end - begin);
                                     }
 
-                                    string getString2 = "[CD_SAWON=";
-                                    start = S.IndexOf(getString2);
+                                    string cdSawonKey = "[CD_SAWON=";
+                                    start = S.IndexOf(cdSawonKey);
                                     string cdSawon = "";
                                     if (start >= 0)
                                     {
-                                        int begin = S.IndexOf(getString2) + getString2.Length;
+                                        int begin = S.IndexOf(cdSawonKey) + cdSawonKey.Length;
                                         int end = S.IndexOf("]", begin);
                                         cdSawon = S.Substring(begin, end - begin);
                                     }
 
-                                    msSawonDB(M, pdaGubun, cdSawon);
+                                    msSawonDB(gubun, pdaGubun, cdSawon);
                                 }
                                 else
                                 {
-                                    dbRowIndex = basicModul.ToInt(S.Trim().Replace(M, ""));
-                                    sendRow(M);
+                                    dbRowIndex = basicModul.ToInt(S.Trim().Replace(gubun, ""));
+                                    sendRow(gubun);
                                 }
                             }
                             #endregion
@@ -922,37 +920,37 @@ namespace MART_PDA_SERVER
                             //PDA 기초정보 - (발주)(슈퍼전용) SL_ORDER_H 발송 PK: CD_STORE, YMD_ORDER, NO_ORDER
                             else if (S.Trim().IndexOf("[SL_ORDER_H]") >= 0)
                             {
-                                M = "[SL_ORDER_H]";
+                                gubun = "[SL_ORDER_H]";
                                 if (S.Trim().IndexOf("ROWCOUNT") >= 0)
                                 {
                                     //YMD_ORDER=XXXXXXXX
-                                    string getString1 = "[YMD_ORDER=";
-                                    int start = S.IndexOf(getString1);
+                                    string ymdOrderKey = "[YMD_ORDER=";
+                                    int start = S.IndexOf(ymdOrderKey);
                                     string ymdOrder = "";
                                     if (start >= 0)
                                     {
-                                        int begin = S.IndexOf(getString1) + getString1.Length;
+                                        int begin = S.IndexOf(ymdOrderKey) + ymdOrderKey.Length;
                                         int end = S.IndexOf("]", begin);
                                         ymdOrder = S.Substring(begin, end - begin);
                                     }
 
                                     //NO_ORDER=XXXXXXXX
-                                    string getString2 = "[NO_ORDER=";
-                                    start = S.IndexOf(getString2);
+                                    string noOrderKey = "[NO_ORDER=";
+                                    start = S.IndexOf(noOrderKey);
                                     string noOrder = "";
                                     if (start >= 0)
                                     {
-                                        int begin = S.IndexOf(getString2) + getString2.Length;
+                                        int begin = S.IndexOf(noOrderKey) + noOrderKey.Length;
                                         int end = S.IndexOf("]", begin);
                                         noOrder = S.Substring(begin, end - begin);
                                     }
 
-                                    slOrderHDB(M, ymdOrder, noOrder);
+                                    slOrderHDB(gubun, ymdOrder, noOrder);
                                 }
                                 else
                                 {
-                                    dbRowIndex = basicModul.ToInt(S.Trim().Replace(M, ""));
-                                    sendRow(M);
+                                    dbRowIndex = basicModul.ToInt(S.Trim().Replace(gubun, ""));
+                                    sendRow(gubun);
                                 }
                             }
                             #endregion
@@ -960,48 +958,48 @@ namespace MART_PDA_SERVER
                             //PDA 기초정보 - (발주)(슈퍼전용) SL_ORDER_D 발송 PK: CD_STORE, YMD_ORDER, NO_ORDER 
                             else if (S.Trim().IndexOf("[SL_ORDER_D]") >= 0)
                             {
-                                M = "[SL_ORDER_D]";
+                                gubun = "[SL_ORDER_D]";
                                 if (S.Trim().IndexOf("ROWCOUNT") >= 0)
                                 {
                                     //YMD_ORDER=XXXXXXXX
-                                    string getString1 = "[YMD_ORDER=";
-                                    int start = S.IndexOf(getString1);
+                                    string ymdOrderKey = "[YMD_ORDER=";
+                                    int start = S.IndexOf(ymdOrderKey);
                                     string ymdOrder = "";
                                     if (start >= 0)
                                     {
-                                        int begin = S.IndexOf(getString1) + getString1.Length;
+                                        int begin = S.IndexOf(ymdOrderKey) + ymdOrderKey.Length;
                                         int end = S.IndexOf("]", begin);
                                         ymdOrder = S.Substring(begin, end - begin);
                                     }
 
                                     //NO_ORDER=XXXXXXXX
-                                    string getString2 = "[NO_ORDER=";
-                                    start = S.IndexOf(getString2);
+                                    string noOrderKey = "[NO_ORDER=";
+                                    start = S.IndexOf(noOrderKey);
                                     string noOrder = "";
                                     if (start >= 0)
                                     {
-                                        int begin = S.IndexOf(getString2) + getString2.Length;
+                                        int begin = S.IndexOf(noOrderKey) + noOrderKey.Length;
                                         int end = S.IndexOf("]", begin);
                                         noOrder = S.Substring(begin, end - begin);
                                     }
 
                                     //CD_GOODS=XXXXXXXXXXXXX
-                                    string getString3 = "[CD_GOODS=";
-                                    start = S.IndexOf(getString3);
+                                    string cdGoodsKey = "[CD_GOODS=";
+                                    start = S.IndexOf(cdGoodsKey);
                                     string cdGoods = "";
                                     if (start >= 0)
                                     {
-                                        int begin = S.IndexOf(getString3) + getString3.Length;
+                                        int begin = S.IndexOf(cdGoodsKey) + cdGoodsKey.Length;
                                         int end = S.IndexOf("]", begin);
                                         cdGoods = S.Substring(begin, end - begin);
                                     }
 
-                                    slOrderDDB(M, ymdOrder, noOrder, cdGoods);
+                                    slOrderDDB(gubun, ymdOrder, noOrder, cdGoods);
                                 }
                                 else
                                 {
-                                    dbRowIndex = basicModul.ToInt(S.Trim().Replace(M, ""));
-                                    sendRow(M);
+                                    dbRowIndex = basicModul.ToInt(S.Trim().Replace(gubun, ""));
+                                    sendRow(gubun);
                                 }
                             }
                             #endregion
@@ -1009,37 +1007,37 @@ namespace MART_PDA_SERVER
                             //PDA 기초정보 - (행사) MS_SPC 발송 PK: CD_STORE, DS_SPC, NO_SPC
                             else if (S.Trim().IndexOf("[MS_SPC_H]") >= 0)
                             {
-                                M = "[MS_SPC_H]";
+                                gubun = "[MS_SPC_H]";
                                 if (S.Trim().IndexOf("ROWCOUNT") >= 0)
                                 {
                                     //DS_SPC=XXX
-                                    string getString1 = "[DS_SPC=";
-                                    int start = S.IndexOf(getString1);
+                                    string dsSpcKey = "[DS_SPC=";
+                                    int start = S.IndexOf(dsSpcKey);
                                     string dsSpc = "";
                                     if (start >= 0)
                                     {
-                                        int begin = S.IndexOf(getString1) + getString1.Length;
+                                        int begin = S.IndexOf(dsSpcKey) + dsSpcKey.Length;
                                         int end = S.IndexOf("]", begin);
                                         dsSpc = S.Substring(begin, end - begin);
                                     }
 
                                     //NO_SPC=XXX
-                                    string getString2 = "[NO_SPC=";
-                                    start = S.IndexOf(getString2);
+                                    string noSpcKey = "[NO_SPC=";
+                                    start = S.IndexOf(noSpcKey);
                                     string noSpc = "";
                                     if (start >= 0)
                                     {
-                                        int begin = S.IndexOf(getString2) + getString2.Length;
+                                        int begin = S.IndexOf(noSpcKey) + noSpcKey.Length;
                                         int end = S.IndexOf("]", begin);
                                         noSpc = S.Substring(begin, end - begin);
                                     }
 
-                                    msSpcHDB(M, dsSpc, noSpc);
+                                    msSpcHDB(gubun, dsSpc, noSpc);
                                 }
                                 else
                                 {
-                                    dbRowIndex = basicModul.ToInt(S.Trim().Replace(M, ""));
-                                    sendRow(M);
+                                    dbRowIndex = basicModul.ToInt(S.Trim().Replace(gubun, ""));
+                                    sendRow(gubun);
                                 }
                             }
                             #endregion
@@ -1047,48 +1045,48 @@ namespace MART_PDA_SERVER
                             //PDA 기초정보 - (행사) MS_SPC 발송 PK: CD_STORE, DS_SPC, NO_SPC
                             else if (S.Trim().IndexOf("[MS_SPC_D]") >= 0)
                             {
-                                M = "[MS_SPC_D]";
+                                gubun = "[MS_SPC_D]";
                                 if (S.Trim().IndexOf("ROWCOUNT") >= 0)
                                 {
                                     //CD_GOODS=XXXXXXXXXXXXXXX
-                                    string getString1 = "[CD_GOODS=";
-                                    int start = S.IndexOf(getString1);
+                                    string cdGoodsKey = "[CD_GOODS=";
+                                    int start = S.IndexOf(cdGoodsKey);
                                     string cdGoods = "";
                                     if (start >= 0)
                                     {
-                                        int begin = S.IndexOf(getString1) + getString1.Length;
+                                        int begin = S.IndexOf(cdGoodsKey) + cdGoodsKey.Length;
                                         int end = S.IndexOf("]", begin);
                                         cdGoods = S.Substring(begin, end - begin);
                                     }
 
                                     //CD_CLASS=XXXX
-                                    string getString3 = "[CD_CLASS=";
-                                    start = S.IndexOf(getString3);
+                                    string cdClassKey = "[CD_CLASS=";
+                                    start = S.IndexOf(cdClassKey);
                                     string cdClass = "";
                                     if (start >= 0)
                                     {
-                                        int begin = S.IndexOf(getString3) + getString3.Length;
+                                        int begin = S.IndexOf(cdClassKey) + cdClassKey.Length;
                                         int end = S.IndexOf("]", begin);
                                         cdClass = S.Substring(begin, end - begin);
                                     }
 
                                     //CD_TRDPL=XXXXX
-                                    string getString2 = "[CD_TRDPL=";
-                                    start = S.IndexOf(getString2);
+                                    string cdTrdplKey = "[CD_TRDPL=";
+                                    start = S.IndexOf(cdTrdplKey);
                                     string cdTrdpl = "";
                                     if (start >= 0)
                                     {
-                                        int begin = S.IndexOf(getString2) + getString2.Length;
+                                        int begin = S.IndexOf(cdTrdplKey) + cdTrdplKey.Length;
                                         int end = S.IndexOf("]", begin);
                                         cdTrdpl = S.Substring(begin, end - begin);
                                     }
 
-                                    msSpcDDB(M, cdGoods, cdClass, cdTrdpl);
+                                    msSpcDDB(gubun, cdGoods, cdClass, cdTrdpl);
                                 }
                                 else
                                 {
-                                    dbRowIndex = basicModul.ToInt(S.Trim().Replace(M, ""));
-                                    sendRow(M);
+                                    dbRowIndex = basicModul.ToInt(S.Trim().Replace(gubun, ""));
+                                    sendRow(gubun);
                                 }
                             }
                             #endregion
@@ -1096,12 +1094,12 @@ namespace MART_PDA_SERVER
                             //PDA 기초정보 - 대분류 MS_GOODSCLASS 발송
                             else if (S.Trim().IndexOf("[MS_GOODSCLASS]") >= 0)
                             {
-                                M = "[MS_GOODSCLASS]";
-                                if (S.Trim().IndexOf("ROWCOUNT") >= 0) msGoodsClassDB(M);
+                                gubun = "[MS_GOODSCLASS]";
+                                if (S.Trim().IndexOf("ROWCOUNT") >= 0) msGoodsClassDB(gubun);
                                 else
                                 {
-                                    dbRowIndex = basicModul.ToInt(S.Trim().Replace(M, ""));
-                                    sendRow(M);
+                                    dbRowIndex = basicModul.ToInt(S.Trim().Replace(gubun, ""));
+                                    sendRow(gubun);
                                 }
                             }
                             #endregion
@@ -1109,12 +1107,12 @@ namespace MART_PDA_SERVER
                             //PDA 기초정보 - 진열 대분류 MS_GOODSPOSITION 발송
                             else if (S.Trim().IndexOf("[MS_GOODSPOSITION]") >= 0)
                             {
-                                M = "[MS_GOODSPOSITION]";
-                                if (S.Trim().IndexOf("ROWCOUNT") >= 0) msGoodsPositionDB(M);
+                                gubun = "[MS_GOODSPOSITION]";
+                                if (S.Trim().IndexOf("ROWCOUNT") >= 0) msGoodsPositionDB(gubun);
                                 else
                                 {
-                                    dbRowIndex = basicModul.ToInt(S.Trim().Replace(M, ""));
-                                    sendRow(M);
+                                    dbRowIndex = basicModul.ToInt(S.Trim().Replace(gubun, ""));
+                                    sendRow(gubun);
                                 }
                             }
                             #endregion
@@ -1122,12 +1120,12 @@ namespace MART_PDA_SERVER
                             //PDA 기초정보 - 자주팔리는 물건 QUICK_REPORT 발송
                             else if (S.Trim().IndexOf("[QUICK_REPORT]") >= 0)
                             {
-                                M = "[QUICK_REPORT]";
-                                if (S.Trim().IndexOf("ROWCOUNT") >= 0) quickReportDB(M);
+                                gubun = "[QUICK_REPORT]";
+                                if (S.Trim().IndexOf("ROWCOUNT") >= 0) quickReportDB(gubun);
                                 else
                                 {
-                                    dbRowIndex = basicModul.ToInt(S.Trim().Replace(M, ""));
-                                    sendRow(M);
+                                    dbRowIndex = basicModul.ToInt(S.Trim().Replace(gubun, ""));
+                                    sendRow(gubun);
                                 }
                             }
                             #endregion
@@ -1135,48 +1133,48 @@ namespace MART_PDA_SERVER
                             //PDA 기초정보 - 상품(검색용 위한 가격관련) MS_GOODS 발송
                             else if (S.Trim().IndexOf("[MS_GOODS]") >= 0)
                             {
-                                M = "[MS_GOODS]";
+                                gubun = "[MS_GOODS]";
                                 if (S.Trim().IndexOf("ROWCOUNT") >= 0)
                                 {
                                     //PDA_GUBUN=XXXXX
-                                    string getString1 = "[PDA_GUBUN=";
-                                    int start = S.IndexOf(getString1);
+                                    string pdaGubunKey = "[PDA_GUBUN=";
+                                    int start = S.IndexOf(pdaGubunKey);
                                     string pdaGubun = "";
                                     if (start >= 0)
                                     {
-                                        int begin = S.IndexOf(getString1) + getString1.Length;
+                                        int begin = S.IndexOf(pdaGubunKey) + pdaGubunKey.Length;
                                         int end = S.IndexOf("]", begin);
                                         pdaGubun = S.Substring(begin, end - begin);
                                     }
 
                                     //CD_GOODS=XXXXXXXXXXXXXXX
-                                    string getString2 = "[CD_GOODS=";
-                                    start = S.IndexOf(getString2);
+                                    string cdGoodsKey = "[CD_GOODS=";
+                                    start = S.IndexOf(cdGoodsKey);
                                     string cdGoods = "";
                                     if (start >= 0)
                                     {
-                                        int begin = S.IndexOf(getString2) + getString2.Length;
+                                        int begin = S.IndexOf(cdGoodsKey) + cdGoodsKey.Length;
                                         int end = S.IndexOf("]", begin);
                                         cdGoods = S.Substring(begin, end - begin);
                                     }
 
                                     //CD_TRDPL=XXXXX
-                                    string getString3 = "[CD_TRDPL=";
-                                    start = S.IndexOf(getString3);
+                                    string cdTrdplKey = "[CD_TRDPL=";
+                                    start = S.IndexOf(cdTrdplKey);
                                     string cdTrdpl = "";
                                     if (start >= 0)
                                     {
-                                        int begin = S.IndexOf(getString3) + getString3.Length;
+                                        int begin = S.IndexOf(cdTrdplKey) + cdTrdplKey.Length;
                                         int end = S.IndexOf("]", begin);
                                         cdTrdpl = S.Substring(begin, end - begin);
                                     }
 
-                                    msGoodsDB(M, pdaGubun, cdGoods, cdTrdpl);
+                                    msGoodsDB(gubun, pdaGubun, cdGoods, cdTrdpl);
                                 }
                                 else
                                 {
-                                    dbRowIndex = basicModul.ToInt(S.Trim().Replace(M, ""));
-                                    sendRow(M);
+                                    dbRowIndex = basicModul.ToInt(S.Trim().Replace(gubun, ""));
+                                    sendRow(gubun);
                                 }
                             }
                             #endregion
@@ -1184,37 +1182,37 @@ namespace MART_PDA_SERVER
                             //PDA 기초정보 - 재고 입력용물품 SILSA_GOODS 발송. PK: CD_GOODS, CD_WAREHOUSE
                             else if (S.Trim().IndexOf("[SILSA_GOODS]") >= 0)
                             {
-                                M = "[SILSA_GOODS]";
+                                gubun = "[SILSA_GOODS]";
                                 if (S.Trim().IndexOf("ROWCOUNT") >= 0)
                                 {
                                     //CD_GOODS=XXXXXXXXXXXXXXX
-                                    string getString2 = "[CD_GOODS=";
-                                    int start = S.IndexOf(getString2);
+                                    string cdGoodsKey = "[CD_GOODS=";
+                                    int start = S.IndexOf(cdGoodsKey);
                                     string cdGoods = "";
                                     if (start >= 0)
                                     {
-                                        int begin = S.IndexOf(getString2) + getString2.Length;
+                                        int begin = S.IndexOf(cdGoodsKey) + cdGoodsKey.Length;
                                         int end = S.IndexOf("]", begin);
                                         cdGoods = S.Substring(begin, end - begin);
                                     }
 
                                     //CD_WAREHOUSE=X
-                                    string getString3 = "[CD_WAREHOUSE=";
-                                    start = S.IndexOf(getString3);
+                                    string cdWarehouseKey = "[CD_WAREHOUSE=";
+                                    start = S.IndexOf(cdWarehouseKey);
                                     string cdWarehouse = "";
                                     if (start >= 0)
                                     {
-                                        int begin = S.IndexOf(getString3) + getString3.Length;
+                                        int begin = S.IndexOf(cdWarehouseKey) + cdWarehouseKey.Length;
                                         int end = S.IndexOf("]", begin);
                                         cdWarehouse = S.Substring(begin, end - begin);
                                     }
 
-                                    silsaGoodsDB(M, cdGoods, cdWarehouse);
+                                    silsaGoodsDB(gubun, cdGoods, cdWarehouse);
                                 }
                                 else
                                 {
-                                    dbRowIndex = basicModul.ToInt(S.Trim().Replace(M, ""));
-                                    sendRow(M);
+                                    dbRowIndex = basicModul.ToInt(S.Trim().Replace(gubun, ""));
+                                    sendRow(gubun);
                                 }
                             }
                             #endregion
@@ -1222,26 +1220,26 @@ namespace MART_PDA_SERVER
                             //PDA 기초정보 - (저장전임시저장 배열)발주 (점주) SL_ORDER_REQUEST 발송 PK: CD_STORE, YMD_REQUEST, NO_REQUEST]
                             else if (S.Trim().IndexOf("[SL_ORDER_REQUEST]") >= 0)
                             {
-                                M = "[SL_ORDER_REQUEST]";
+                                gubun = "[SL_ORDER_REQUEST]";
                                 if (S.Trim().IndexOf("ROWCOUNT") >= 0)
                                 {
                                     //DS_ORDER=XXXXXXXX
-                                    string getString1 = "[DS_ORDER=";
-                                    int start = S.IndexOf(getString1);
-                                    string ymdRequest = "";
+                                    string dsOrderKey = "[DS_ORDER=";
+                                    int start = S.IndexOf(dsOrderKey);
+                                    string dsOrder = "";
                                     if (start >= 0)
                                     {
-                                        int begin = S.IndexOf(getString1) + getString1.Length;
+                                        int begin = S.IndexOf(dsOrderKey) + dsOrderKey.Length;
                                         int end = S.IndexOf("]", begin);
-                                        ymdRequest = S.Substring(begin, end - begin);
+                                        dsOrder = S.Substring(begin, end - begin);
                                     }
                                     //CD_GOODS=XXXXXXXXXXXXXXX
-                                    string getString2 = "[CD_GOODS=";
-                                    start = S.IndexOf(getString2);
+                                    string cdGoodsKey = "[CD_GOODS=";
+                                    start = S.IndexOf(cdGoodsKey);
                                     string cdGoods = "";
                                     if (start >= 0)
                                     {
-                                        int begin = S.IndexOf(getString2) + getString2.Length;
+                                        int begin = S.IndexOf(cdGoodsKey) + cdGoodsKey.Length;
                                         int end = S.IndexOf("]", begin);
                                         cdGoods = S.Substring(begin, end - begin);
                                     }
@@ -1249,13 +1247,13 @@ namespace MART_PDA_SERVER
 
 
                                     //발주품목을 삭제
-                                    if (S.Trim().IndexOf("[DELETE]") >= 0) slOrderRequestDeleteDB(M, ymdRequest, cdGoods);
-                                    else slOrderRequestDB(M, ymdRequest, cdGoods);
+                                    if (S.Trim().IndexOf("[DELETE]") >= 0) slOrderRequestDeleteDB(gubun, dsOrder, cdGoods);
+                                    else slOrderRequestDB(gubun, dsOrder, cdGoods);
                                 }
                                 else
                                 {
-                                    dbRowIndex = basicModul.ToInt(S.Trim().Replace(M, ""));
-                                    sendRow(M);
+                                    dbRowIndex = basicModul.ToInt(S.Trim().Replace(gubun, ""));
+                                    sendRow(gubun);
                                 }
                             }
                             #endregion
@@ -1263,50 +1261,50 @@ namespace MART_PDA_SERVER
                             //PDA 기초정보 - (매입전표 완료R송신 실제마감체크) SL_BUY_H 발송 PK: CD_STORE, YMD_BUY, NO_BUY
                             else if (S.Trim().IndexOf("[SL_BUY_H]") >= 0)
                             {
-                                M = "[SL_BUY_H]";
+                                gubun = "[SL_BUY_H]";
                                 if (S.Trim().IndexOf("ROWCOUNT") >= 0)
                                 {
                                     //YMD_BUY=XXXXXXXX
-                                    string getString1 = "[YMD_BUY=";
-                                    int start = S.IndexOf(getString1);
+                                    string ymdBuyKey = "[YMD_BUY=";
+                                    int start = S.IndexOf(ymdBuyKey);
                                     string ymdBuy = "";
                                     if (start >= 0)
                                     {
-                                        int begin = S.IndexOf(getString1) + getString1.Length;
+                                        int begin = S.IndexOf(ymdBuyKey) + ymdBuyKey.Length;
                                         int end = S.IndexOf("]", begin);
                                         ymdBuy = S.Substring(begin, end - begin);
                                     }
 
                                     //NO_BUY=XXXXXXXX
-                                    string getString2 = "[NO_BUY=";
-                                    start = S.IndexOf(getString2);
+                                    string noBuyKey = "[NO_BUY=";
+                                    start = S.IndexOf(noBuyKey);
                                     string noBuy = "";
                                     if (start >= 0)
                                     {
-                                        int begin = S.IndexOf(getString2) + getString2.Length;
+                                        int begin = S.IndexOf(noBuyKey) + noBuyKey.Length;
                                         int end = S.IndexOf("]", begin);
                                         noBuy = S.Substring(begin, end - begin);
                                     }
 
                                     //CD_TRDPL=XXXXX
-                                    string getString3 = "[CD_TRDPL=";
-                                    start = S.IndexOf(getString3);
+                                    string cdTrdplKey = "[CD_TRDPL=";
+                                    start = S.IndexOf(cdTrdplKey);
                                     string cdTrdpl = "";
                                     if (start >= 0)
                                     {
-                                        int begin = S.IndexOf(getString3) + getString3.Length;
+                                        int begin = S.IndexOf(cdTrdplKey) + cdTrdplKey.Length;
                                         int end = S.IndexOf("]", begin);
                                         cdTrdpl = S.Substring(begin, end - begin);
                                     }
 
                                     //저장전 전표삭제 
-                                    if (S.Trim().IndexOf("[DELETE]") >= 0) slBuyDeleteDB(M, ymdBuy, noBuy);
-                                    else slBuyHDB(M, ymdBuy, noBuy, cdTrdpl);
+                                    if (S.Trim().IndexOf("[DELETE]") >= 0) slBuyDeleteDB(gubun, ymdBuy, noBuy);
+                                    else slBuyHDB(gubun, ymdBuy, noBuy, cdTrdpl);
                                 }
                                 else
                                 {
-                                    dbRowIndex = basicModul.ToInt(S.Trim().Replace(M, ""));
-                                    sendRow(M);
+                                    dbRowIndex = basicModul.ToInt(S.Trim().Replace(gubun, ""));
+                                    sendRow(gubun);
                                 }
                             }
                             #endregion
@@ -1314,37 +1312,37 @@ namespace MART_PDA_SERVER
                             //PDA 기초정보 - (매입전표 완료R송신 - 실제마감체크) SL_BUY_D 발송 PK: CD_STORE, YMD_BUY, NO_BUY, CD_GOODS
                             else if (S.Trim().IndexOf("[SL_BUY_D]") >= 0)
                             {
-                                M = "[SL_BUY_D]";
+                                gubun = "[SL_BUY_D]";
                                 if (S.Trim().IndexOf("ROWCOUNT") >= 0)
                                 {
                                     //YMD_BUY=XXXXXXXX
-                                    string getString1 = "[YMD_BUY=";
-                                    int start = S.IndexOf(getString1);
+                                    string ymdBuyKey = "[YMD_BUY=";
+                                    int start = S.IndexOf(ymdBuyKey);
                                     string ymdBuy = "";
                                     if (start >= 0)
                                     {
-                                        int begin = S.IndexOf(getString1) + getString1.Length;
+                                        int begin = S.IndexOf(ymdBuyKey) + ymdBuyKey.Length;
                                         int end = S.IndexOf("]", begin);
                                         ymdBuy = S.Substring(begin, end - begin);
                                     }
 
                                     //NO_BUY=XXXXXXXX
-                                    string getString2 = "[NO_BUY=";
-                                    start = S.IndexOf(getString2);
+                                    string noBuyKey = "[NO_BUY=";
+                                    start = S.IndexOf(noBuyKey);
                                     string noBuy = "";
                                     if (start >= 0)
                                     {
-                                        int begin = S.IndexOf(getString2) + getString2.Length;
+                                        int begin = S.IndexOf(noBuyKey) + noBuyKey.Length;
                                         int end = S.IndexOf("]", begin);
                                         noBuy = S.Substring(begin, end - begin);
                                     }
 
-                                    slBuyDDB(M, ymdBuy, noBuy);
+                                    slBuyDDB(gubun, ymdBuy, noBuy);
                                 }
                                 else
                                 {
-                                    dbRowIndex = basicModul.ToInt(S.Trim().Replace(M, ""));
-                                    sendRow(M);
+                                    dbRowIndex = basicModul.ToInt(S.Trim().Replace(gubun, ""));
+                                    sendRow(gubun);
                                 }
                             }
                             #endregion
@@ -1352,70 +1350,70 @@ namespace MART_PDA_SERVER
                             //PDA 기초정보 - (발주매입품의목록 완료데이터 - 거래처별 목록) SL_ORDER_BUY_D 발송 PK: CD_STORE, YMD_ORDER, NO_ORDER, YMD_BUY, CD_TRDPL
                             else if (S.Trim().IndexOf("[SL_ORDER_BUY_D]") >= 0)
                             {
-                                M = "[SL_ORDER_BUY_D]";
+                                gubun = "[SL_ORDER_BUY_D]";
                                 if (S.Trim().IndexOf("ROWCOUNT") >= 0)
                                 {
                                     //YMD_ORDER=XXXXXXXX
-                                    string getString1 = "[YMD_ORDER=";
-                                    int start = S.IndexOf(getString1);
+                                    string ymdOrderKey = "[YMD_ORDER=";
+                                    int start = S.IndexOf(ymdOrderKey);
                                     string ymdOrder = "";
                                     if (start >= 0)
                                     {
-                                        int begin = S.IndexOf(getString1) + getString1.Length;
+                                        int begin = S.IndexOf(ymdOrderKey) + ymdOrderKey.Length;
                                         int end = S.IndexOf("]", begin);
                                         ymdOrder = S.Substring(begin, end - begin);
                                     }
 
                                     //NO_ORDER=XXXXXXXX
-                                    string getString2 = "[NO_ORDER=";
-                                    start = S.IndexOf(getString2);
+                                    string noOrderKey = "[NO_ORDER=";
+                                    start = S.IndexOf(noOrderKey);
                                     string noOrder = "";
                                     if (start >= 0)
                                     {
-                                        int begin = S.IndexOf(getString2) + getString2.Length;
+                                        int begin = S.IndexOf(noOrderKey) + noOrderKey.Length;
                                         int end = S.IndexOf("]", begin);
                                         noOrder = S.Substring(begin, end - begin);
                                     }
 
                                     //YMD_BUY=XXXXXXXX
-                                    string getString3 = "[YMD_BUY=";
-                                    start = S.IndexOf(getString3);
+                                    string ymdBuyKey = "[YMD_BUY=";
+                                    start = S.IndexOf(ymdBuyKey);
                                     string ymdBuy = "";
                                     if (start >= 0)
                                     {
-                                        int begin = S.IndexOf(getString3) + getString3.Length;
+                                        int begin = S.IndexOf(ymdBuyKey) + ymdBuyKey.Length;
                                         int end = S.IndexOf("]", begin);
                                         ymdBuy = S.Substring(begin, end - begin);
                                     }
 
                                     //CD_TRDPL=XXXXX
-                                    string getString4 = "[CD_TRDPL=";
-                                    start = S.IndexOf(getString4);
+                                    string cdTrdplKey = "[CD_TRDPL=";
+                                    start = S.IndexOf(cdTrdplKey);
                                     string cdTrdpl = "";
                                     if (start >= 0)
                                     {
-                                        int begin = S.IndexOf(getString4) + getString4.Length;
+                                        int begin = S.IndexOf(cdTrdplKey) + cdTrdplKey.Length;
                                         int end = S.IndexOf("]", begin);
                                         cdTrdpl = S.Substring(begin, end - begin);
                                     }
 
                                     //DS_PRICE=XXXXX
-                                    string getString5 = "[DS_PRICE=";
-                                    start = S.IndexOf(getString5);
+                                    string dsPriceKey = "[DS_PRICE=";
+                                    start = S.IndexOf(dsPriceKey);
                                     string dsPrice = "";
                                     if (start >= 0)
                                     {
-                                        int begin = S.IndexOf(getString5) + getString5.Length;
+                                        int begin = S.IndexOf(dsPriceKey) + dsPriceKey.Length;
                                         int end = S.IndexOf("]", begin);
                                         dsPrice = S.Substring(begin, end - begin);
                                     }
 
-                                    slOrderBuyDDB(M, ymdOrder, noOrder, ymdBuy, cdTrdpl, dsPrice);
+                                    slOrderBuyDDB(gubun, ymdOrder, noOrder, ymdBuy, cdTrdpl, dsPrice);
                                 }
                                 else
                                 {
-                                    dbRowIndex = basicModul.ToInt(S.Trim().Replace(M, ""));
-                                    sendRow(M);
+                                    dbRowIndex = basicModul.ToInt(S.Trim().Replace(gubun, ""));
+                                    sendRow(gubun);
                                 }
                             }
                             #endregion
@@ -1423,37 +1421,37 @@ namespace MART_PDA_SERVER
                             //PDA 기초정보 ////재고무결성 체크 CHECK_SILSA_CLOSE  발송 PK:      
                             else if (S.Trim().IndexOf("[CHECK_SILSA_CLOSE]") >= 0)
                             {
-                                M = "[CHECK_SILSA_CLOSE]";
+                                gubun = "[CHECK_SILSA_CLOSE]";
                                 if (S.Trim().IndexOf("ROWCOUNT") >= 0)
                                 {
                                     //YMD_BUY=XXXXXXXX
-                                    string getString1 = "[YMD_BUY=";
-                                    int start = S.IndexOf(getString1);
+                                    string ymdBuyKey = "[YMD_BUY=";
+                                    int start = S.IndexOf(ymdBuyKey);
                                     string ymdBuy = "";
                                     if (start >= 0)
                                     {
-                                        int begin = S.IndexOf(getString1) + getString1.Length;
+                                        int begin = S.IndexOf(ymdBuyKey) + ymdBuyKey.Length;
                                         int end = S.IndexOf("]", begin);
                                         ymdBuy = S.Substring(begin, end - begin);
                                     }
 
                                     //NO_BUY=XXXXXXXX
-                                    string getString2 = "[NO_BUY=";
-                                    start = S.IndexOf(getString2);
+                                    string noBuyKey = "[NO_BUY=";
+                                    start = S.IndexOf(noBuyKey);
                                     string noBuy = "";
                                     if (start >= 0)
                                     {
-                                        int begin = S.IndexOf(getString2) + getString2.Length;
+                                        int begin = S.IndexOf(noBuyKey) + noBuyKey.Length;
                                         int end = S.IndexOf("]", begin);
                                         noBuy = S.Substring(begin, end - begin);
                                     }
 
-                                    checkSilsaCloseDB(M, ymdBuy, noBuy);
+                                    checkSilsaCloseDB(gubun, ymdBuy, noBuy);
                                 }
                                 else
                                 {
-                                    dbRowIndex = basicModul.ToInt(S.Trim().Replace(M, ""));
-                                    sendRow(M);
+                                    dbRowIndex = basicModul.ToInt(S.Trim().Replace(gubun, ""));
+                                    sendRow(gubun);
                                 }
                             }
                             #endregion
@@ -1461,59 +1459,59 @@ namespace MART_PDA_SERVER
                             //PDA 기초정보 (순수조회) SEARCH_SPC  발송 PK:      
                             else if (S.Trim().IndexOf("[SEARCH_SPC]") >= 0)
                             {
-                                M = "[SEARCH_SPC]";
+                                gubun = "[SEARCH_SPC]";
                                 if (S.Trim().IndexOf("ROWCOUNT") >= 0)
                                 {
                                     //YMD_BUY=XXXXXXXX
-                                    string getString1 = "[YMD_BUY=";
-                                    int start = S.IndexOf(getString1);
+                                    string ymdBuyKey = "[YMD_BUY=";
+                                    int start = S.IndexOf(ymdBuyKey);
                                     string ymdBuy = "";
                                     if (start >= 0)
                                     {
-                                        int begin = S.IndexOf(getString1) + getString1.Length;
+                                        int begin = S.IndexOf(ymdBuyKey) + ymdBuyKey.Length;
                                         int end = S.IndexOf("]", begin);
                                         ymdBuy = S.Substring(begin, end - begin);
                                     }
 
                                     //CD_GOODS=XXXXXXXXXXXXXXX
-                                    string getString2 = "[CD_GOODS=";
-                                    start = S.IndexOf(getString2);
+                                    string cdGoodsKey = "[CD_GOODS=";
+                                    start = S.IndexOf(cdGoodsKey);
                                     string cdGoods = "";
                                     if (start >= 0)
                                     {
-                                        int begin = S.IndexOf(getString2) + getString2.Length;
+                                        int begin = S.IndexOf(cdGoodsKey) + cdGoodsKey.Length;
                                         int end = S.IndexOf("]", begin);
                                         cdGoods = S.Substring(begin, end - begin);
                                     }
 
                                     //CD_TRDPL=XXXXX
-                                    string getString3 = "[CD_TRDPL=";
-                                    start = S.IndexOf(getString3);
+                                    string cdTrdplKey = "[CD_TRDPL=";
+                                    start = S.IndexOf(cdTrdplKey);
                                     string cdTrdpl = "";
                                     if (start >= 0)
                                     {
-                                        int begin = S.IndexOf(getString3) + getString3.Length;
+                                        int begin = S.IndexOf(cdTrdplKey) + cdTrdplKey.Length;
                                         int end = S.IndexOf("]", begin);
                                         cdTrdpl = S.Substring(begin, end - begin);
                                     }
 
                                     //CD_CLASS=XXXX
-                                    string getString4 = "[CD_CLASS=";
-                                    start = S.IndexOf(getString4);
+                                    string cdClassKey = "[CD_CLASS=";
+                                    start = S.IndexOf(cdClassKey);
                                     string cdClass = "";
                                     if (start >= 0)
                                     {
-                                        int begin = S.IndexOf(getString4) + getString4.Length;
+                                        int begin = S.IndexOf(cdClassKey) + cdClassKey.Length;
                                         int end = S.IndexOf("]", begin);
                                         cdClass = S.Substring(begin, end - begin);
                                     }
 
-                                    searchSpcDB(M, ymdBuy, cdGoods, cdTrdpl, cdClass);
+                                    searchSpcDB(gubun, ymdBuy, cdGoods, cdTrdpl, cdClass);
                                 }
                                 else
                                 {
-                                    dbRowIndex = basicModul.ToInt(S.Trim().Replace(M, ""));
-                                    sendRow(M);
+                                    dbRowIndex = basicModul.ToInt(S.Trim().Replace(gubun, ""));
+                                    sendRow(gubun);
                                 }
                             }
                             #endregion
@@ -1521,48 +1519,48 @@ namespace MART_PDA_SERVER
                             //PDA 기초정보 BUY 중복 전표체크 CHECK_DUPPLICATION_BUY  발송 PK:        
                             else if (S.Trim().IndexOf("[CHECK_DUPPLICATION_BUY]") >= 0)
                             {
-                                M = "[CHECK_DUPPLICATION_BUY]";
+                                gubun = "[CHECK_DUPPLICATION_BUY]";
                                 if (S.Trim().IndexOf("ROWCOUNT") >= 0)
                                 {
                                     //YMD_BUY=XXXXXXXX
-                                    string getString1 = "[YMD_BUY=";
-                                    int start = S.IndexOf(getString1);
+                                    string ymdBuyKey = "[YMD_BUY=";
+                                    int start = S.IndexOf(ymdBuyKey);
                                     string ymdBuy = "";
                                     if (start >= 0)
                                     {
-                                        int begin = S.IndexOf(getString1) + getString1.Length;
+                                        int begin = S.IndexOf(ymdBuyKey) + ymdBuyKey.Length;
                                         int end = S.IndexOf("]", begin);
                                         ymdBuy = S.Substring(begin, end - begin);
                                     }
 
                                     //CD_TRDPL=XXXXX
-                                    string getString2 = "[CD_TRDPL=";
-                                    start = S.IndexOf(getString2);
+                                    string cdTrdplKey = "[CD_TRDPL=";
+                                    start = S.IndexOf(cdTrdplKey);
                                     string cdtrdpl = "";
                                     if (start >= 0)
                                     {
-                                        int begin = S.IndexOf(getString2) + getString2.Length;
+                                        int begin = S.IndexOf(cdTrdplKey) + cdTrdplKey.Length;
                                         int end = S.IndexOf("]", begin);
                                         cdtrdpl = S.Substring(begin, end - begin);
                                     }
 
                                     //AMT_BUY=XXXXX
-                                    string getString3 = "[AMT_BUY=";
-                                    start = S.IndexOf(getString3);
+                                    string amtBuyKey = "[AMT_BUY=";
+                                    start = S.IndexOf(amtBuyKey);
                                     string amtBuy = "";
                                     if (start >= 0)
                                     {
-                                        int begin = S.IndexOf(getString3) + getString3.Length;
+                                        int begin = S.IndexOf(amtBuyKey) + amtBuyKey.Length;
                                         int end = S.IndexOf("]", begin);
                                         amtBuy = S.Substring(begin, end - begin);
                                     }
 
-                                    checkDuplicationBuy(M, ymdBuy, cdtrdpl, amtBuy);
+                                    checkDuplicationBuy(gubun, ymdBuy, cdtrdpl, amtBuy);
                                 }
                                 else
                                 {
-                                    dbRowIndex = basicModul.ToInt(S.Trim().Replace(M, ""));
-                                    sendRow(M);
+                                    dbRowIndex = basicModul.ToInt(S.Trim().Replace(gubun, ""));
+                                    sendRow(gubun);
                                 }
                             }
                             #endregion
@@ -1570,48 +1568,48 @@ namespace MART_PDA_SERVER
                             //PDA 기초정보 (Refresh 누르면 삭재고 재확인) SL_SILSA_TEMP 발송 PK: CD_STORE, CD_GOODS, NO_POS
                             else if (S.Trim().IndexOf("[SL_SILSA_TEMP]") >= 0)
                             {
-                                M = "[SL_SILSA_TEMP]";
+                                gubun = "[SL_SILSA_TEMP]";
                                 if (S.Trim().IndexOf("ROWCOUNT") >= 0)
                                 {
                                     //CD_GOODS=XXXXXXXXXXXXXXX
-                                    string getString2 = "[CD_GOODS=";
-                                    int start = S.IndexOf(getString2);
+                                    string cdGoodsKey = "[CD_GOODS=";
+                                    int start = S.IndexOf(cdGoodsKey);
                                     string cdGoods = "";
                                     if (start >= 0)
                                     {
-                                        int begin = S.IndexOf(getString2) + getString2.Length;
+                                        int begin = S.IndexOf(cdGoodsKey) + cdGoodsKey.Length;
                                         int end = S.IndexOf("]", begin);
                                         cdGoods = S.Substring(begin, end - begin);
                                     }
 
                                     //CD_WAREHOUSE=X
-                                    string getString3 = "[CD_WAREHOUSE=";
-                                    start = S.IndexOf(getString3);
+                                    string cdWarehouseKey = "[CD_WAREHOUSE=";
+                                    start = S.IndexOf(cdWarehouseKey);
                                     string cdWarehouse = "";
                                     if (start >= 0)
                                     {
-                                        int begin = S.IndexOf(getString3) + getString3.Length;
+                                        int begin = S.IndexOf(cdWarehouseKey) + cdWarehouseKey.Length;
                                         int end = S.IndexOf("]", begin);
                                         cdWarehouse = S.Substring(begin, end - begin);
                                     }
 
                                     //NO_POS=X
-                                    string getString4 = "[NO_POS=";
-                                    start = S.IndexOf(getString4);
+                                    string noPosKey = "[NO_POS=";
+                                    start = S.IndexOf(noPosKey);
                                     string noPos = "";
                                     if (start >= 0)
                                     {
-                                        int begin = S.IndexOf(getString4) + getString4.Length;
+                                        int begin = S.IndexOf(noPosKey) + noPosKey.Length;
                                         int end = S.IndexOf("]", begin);
                                         noPos = S.Substring(begin, end - begin);
                                     }
 
-                                    slSilsaTempDB(M, cdGoods, cdWarehouse, noPos);
+                                    slSilsaTempDB(gubun, cdGoods, cdWarehouse, noPos);
                                 }
                                 else
                                 {
-                                    dbRowIndex = basicModul.ToInt(S.Trim().Replace(M, ""));
-                                    sendRow(M);
+                                    dbRowIndex = basicModul.ToInt(S.Trim().Replace(gubun, ""));
+                                    sendRow(gubun);
                                 }
                             }
                             #endregion
@@ -1619,39 +1617,39 @@ namespace MART_PDA_SERVER
                             //PDA 기초정보 수량할인 발주 HOLD임시저장 SL_SPC_TEMP  발송 또는 삭제 PK:        
                             else if (S.Trim().IndexOf("[SL_SPC_TEMP]") >= 0)
                             {
-                                M = "[SL_SPC_TEMP]";
+                                gubun = "[SL_SPC_TEMP]";
                                 if (S.Trim().IndexOf("ROWCOUNT") >= 0)
                                 {
                                     //DS_SPC=XXXX
-                                    string getString1 = "[DS_SPC=";
-                                    int start = S.IndexOf(getString1);
+                                    string dsSpcKey = "[DS_SPC=";
+                                    int start = S.IndexOf(dsSpcKey);
                                     string dsSpc = "";
                                     if (start >= 0)
                                     {
-                                        int begin = S.IndexOf(getString1) + getString1.Length;
+                                        int begin = S.IndexOf(dsSpcKey) + dsSpcKey.Length;
                                         int end = S.IndexOf("]", begin);
                                         dsSpc = S.Substring(begin, end - begin);
                                     }
 
                                     //CD_GOODS=XXXXXXXXXXXXXXX
-                                    string getString2 = "[CD_GOODS=";
-                                    start = S.IndexOf(getString2);
+                                    string cdGoodsKey = "[CD_GOODS=";
+                                    start = S.IndexOf(cdGoodsKey);
                                     string cdGoods = "";
                                     if (start >= 0)
                                     {
-                                        int begin = S.IndexOf(getString2) + getString2.Length;
+                                        int begin = S.IndexOf(cdGoodsKey) + cdGoodsKey.Length;
                                         int end = S.IndexOf("]", begin);
                                         cdGoods = S.Substring(begin, end - begin);
                                     }
 
                                     //발주품목을 삭제
-                                    if (S.Trim().IndexOf("[DELETE]") >= 0) slSpcTempDeleteDB(M, dsSpc, cdGoods);
-                                    else slSpcTempDB(M, dsSpc, cdGoods);
+                                    if (S.Trim().IndexOf("[DELETE]") >= 0) slSpcTempDeleteDB(gubun, dsSpc, cdGoods);
+                                    else slSpcTempDB(gubun, dsSpc, cdGoods);
                                 }
                                 else
                                 {
-                                    dbRowIndex = basicModul.ToInt(S.Trim().Replace(M, ""));
-                                    sendRow(M);
+                                    dbRowIndex = basicModul.ToInt(S.Trim().Replace(gubun, ""));
+                                    sendRow(gubun);
                                 }
                             }
                             #endregion
@@ -1659,72 +1657,72 @@ namespace MART_PDA_SERVER
                             //PDA 기초정보 출력내용 임시저장 SL_PRINT_TEMP  발송 또는 삭제 PK:        
                             else if (S.Trim().IndexOf("[SL_PRINT_TEMP]") >= 0)
                             {
-                                M = "[SL_PRINT_TEMP]";
+                                gubun = "[SL_PRINT_TEMP]";
                                 if (S.Trim().IndexOf("ROWCOUNT") >= 0)
                                 {
                                     //DS_PRINT=XXXXXXXXXX
-                                    string getString1 = "[DS_PRINT=";
-                                    int start = S.IndexOf(getString1);
+                                    string dsPrintKey = "[DS_PRINT=";
+                                    int start = S.IndexOf(dsPrintKey);
                                     string dsPrint = "";
                                     if (start >= 0)
                                     {
-                                        int begin = S.IndexOf(getString1) + getString1.Length;
+                                        int begin = S.IndexOf(dsPrintKey) + dsPrintKey.Length;
                                         int end = S.IndexOf("]", begin);
                                         dsPrint = S.Substring(begin, end - begin);
                                     }
 
                                     //CD_TEMPLATE=XXXX
-                                    string getString2 = "[CD_TEMPLATE=";
-                                    start = S.IndexOf(getString2);
+                                    string cdTemplateKey = "[CD_TEMPLATE=";
+                                    start = S.IndexOf(cdTemplateKey);
                                     string cdTemplate = "";
                                     if (start >= 0)
                                     {
-                                        int begin = S.IndexOf(getString2) + getString2.Length;
+                                        int begin = S.IndexOf(cdTemplateKey) + cdTemplateKey.Length;
                                         int end = S.IndexOf("]", begin);
                                         cdTemplate = S.Substring(begin, end - begin);
                                     }
 
                                     //CD_SAWON=XXXX
-                                    string getString3 = "[CD_SAWON=";
-                                    start = S.IndexOf(getString3);
+                                    string cdSawonKey = "[CD_SAWON=";
+                                    start = S.IndexOf(cdSawonKey);
                                     string cdSawon = "";
                                     if (start >= 0)
                                     {
-                                        int begin = S.IndexOf(getString3) + getString3.Length;
+                                        int begin = S.IndexOf(cdSawonKey) + cdSawonKey.Length;
                                         int end = S.IndexOf("]", begin);
                                         cdSawon = S.Substring(begin, end - begin);
                                     }
 
                                     //YMD_INSERT=XXXXXXXX
-                                    string getString4 = "[YMD_INSERT=";
-                                    start = S.IndexOf(getString4);
+                                    string ymdInsertKey = "[YMD_INSERT=";
+                                    start = S.IndexOf(ymdInsertKey);
                                     string ymdInsrt = "";
                                     if (start >= 0)
                                     {
-                                        int begin = S.IndexOf(getString4) + getString4.Length;
+                                        int begin = S.IndexOf(ymdInsertKey) + ymdInsertKey.Length;
                                         int end = S.IndexOf("]", begin);
                                         ymdInsrt = S.Substring(begin, end - begin);
                                     }
 
                                     //CD_GOODS=XXXXXXXXXXXXXXX
-                                    string getString5 = "[CD_GOODS=";
-                                    start = S.IndexOf(getString5);
+                                    string cdGoodsKey = "[CD_GOODS=";
+                                    start = S.IndexOf(cdGoodsKey);
                                     string cdGoods = "";
                                     if (start >= 0)
                                     {
-                                        int begin = S.IndexOf(getString5) + getString5.Length;
+                                        int begin = S.IndexOf(cdGoodsKey) + cdGoodsKey.Length;
                                         int end = S.IndexOf("]", begin);
                                         cdGoods = S.Substring(begin, end - begin);
                                     }
 
                                     //발주품목을 삭제
-                                    if (S.Trim().IndexOf("[DELETE]") >= 0) slPrintTempDeleteDB(M, dsPrint, cdTemplate, cdSawon, ymdInsrt, cdGoods);
-                                    else slPrintTempDB(M, dsPrint, cdTemplate, cdSawon, ymdInsrt, cdGoods);
+                                    if (S.Trim().IndexOf("[DELETE]") >= 0) slPrintTempDeleteDB(gubun, dsPrint, cdTemplate, cdSawon, ymdInsrt, cdGoods);
+                                    else slPrintTempDB(gubun, dsPrint, cdTemplate, cdSawon, ymdInsrt, cdGoods);
                                 }
                                 else
                                 {
-                                    dbRowIndex = basicModul.ToInt(S.Trim().Replace(M, ""));
-                                    sendRow(M);
+                                    dbRowIndex = basicModul.ToInt(S.Trim().Replace(gubun, ""));
+                                    sendRow(gubun);
                                 }
                             }
                             #endregion
@@ -1732,25 +1730,25 @@ namespace MART_PDA_SERVER
                             //PDA 기초정보 - 상품 규격 확인차 검색 MS_GOODS_STANDARD 발송
                             else if (S.Trim().IndexOf("[MS_GOODS_STANDARD]") >= 0)
                             {
-                                M = "[MS_GOODS_STANDARD]";
+                                gubun = "[MS_GOODS_STANDARD]";
                                 if (S.Trim().IndexOf("ROWCOUNT") >= 0)
                                 {
                                     //CD_GOODS=XXXXXXXXXXXXXXX
-                                    string getString2 = "[CD_GOODS=";
-                                    int start = S.IndexOf(getString2);
+                                    string cdGoodsKey = "[CD_GOODS=";
+                                    int start = S.IndexOf(cdGoodsKey);
                                     string cdGoods = "";
                                     if (start >= 0)
                                     {
-                                        int begin = S.IndexOf(getString2) + getString2.Length;
+                                        int begin = S.IndexOf(cdGoodsKey) + cdGoodsKey.Length;
                                         int end = S.IndexOf("]", begin);
                                         cdGoods = S.Substring(begin, end - begin);
                                     }
-                                    msGoodsStandardDB(M, cdGoods);
+                                    msGoodsStandardDB(gubun, cdGoods);
                                 }
                                 else
                                 {
-                                    dbRowIndex = basicModul.ToInt(S.Trim().Replace(M, ""));
-                                    sendRow(M);
+                                    dbRowIndex = basicModul.ToInt(S.Trim().Replace(gubun, ""));
+                                    sendRow(gubun);
                                 }
                             }
                             #endregion
@@ -1786,5 +1784,4 @@ namespace MART_PDA_SERVER
         }
         #endregion
     }
-    #endregion
 }
