@@ -90,13 +90,13 @@ namespace MART_PDA_SERVER
         /// </summary>
         private void msCodeDB(string gubun, string cdKind)
         {
-            string msg = "";
+            string strSql = "";
             try
             {
                 // An empty cdKind means all five allowed kinds and PN; the PN rows come from active
                 // print templates and are padded with empty columns because both halves of UNION ALL
                 // must return the same 34 columns in the same order.
-                msg = @"
+                strSql = @"
   SELECT  CD_STORE           ,CD_KIND           ,CD_CODE           ,NM_CODE1           ,NM_CODE2           ,NM_CODE3           ,NM_CODE4           ,NM_CODE5           ,NM_CODE6           ,NM_CODE7           ,NM_CODE8           ,NM_CODE9           ,NM_CODE10           ,NM_CODE11           ,NM_CODE12           ,NM_CODE13           ,NM_CODE14           ,NM_CODE15           ,NM_CODE16           ,NM_CODE17           ,NM_CODE18           ,NM_CODE19           ,NM_CODE20           ,NM_CODE21           ,NM_CODE22           ,NM_CODE23           ,NM_CODE24           ,NM_CODE25           ,NM_CODE26           ,NM_CODE27           ,NM_CODE28           ,NM_CODE29           ,NM_CODE30           ,DS_STATUS
       FROM  MS_CODE
      WHERE  CD_STORE = @cdStore
@@ -151,7 +151,7 @@ namespace MART_PDA_SERVER
 
                 // This overwrites the shared dataTable, so any batch still being sent from an
                 // earlier download is replaced; "0000" in err marks success.
-                dataTable = dbTools.DBExecuteSQLDataTable(StaticClass.connectionString, msg, pname, pvalue, "listDataTable", ref err, ref errMsg);
+                dataTable = dbTools.DBExecuteSQLDataTable(StaticClass.connectionString, strSql, pname, pvalue, "listDataTable", ref err, ref errMsg);
                 if (err != "0000")
                 {
                     throw new Exception(errMsg);
@@ -176,13 +176,13 @@ namespace MART_PDA_SERVER
         #region 점포 다운로드 (07)
         private void msStoreDB(string gubun)
         {
-            string msg = "";
+            string strSql = "";
             try
             {
                 // Every store row is returned, but the receipt and configuration columns are
                 // filled only for the current store; for other stores they are NULL and reach the
                 // terminal as empty fields.
-                msg = @"
+                strSql = @"
   SELECT  CD_STORE,
              NO_BIZER,
              NM_STORE,
@@ -240,7 +240,7 @@ namespace MART_PDA_SERVER
                 string[] pname = { "cdStore" };
                 string[] pvalue = { cdStore };
 
-                dataTable = dbTools.DBExecuteSQLDataTable(StaticClass.connectionString, msg, pname, pvalue, "listDataTable", ref err, ref errMsg);
+                dataTable = dbTools.DBExecuteSQLDataTable(StaticClass.connectionString, strSql, pname, pvalue, "listDataTable", ref err, ref errMsg);
                 if (err != "0000")
                 {
                     throw new Exception(errMsg);
@@ -263,12 +263,12 @@ namespace MART_PDA_SERVER
         #region 거래처 다운로드(10)
         private void msTrdDB(string gubun, string cdTrdpl, string dsTrdpl)
         {
-            string msg = "";
+            string strSql = "";
             try
             {
                 // DS_TRDPL is fixed to 'B' here, so a dsTrdpl other than '' or 'B' always yields
                 // zero rows; empty cdTrdpl means every active partner.
-                msg = @"
+                strSql = @"
   SELECT  CD_STORE
           ,CD_TRDPL
           ,NM_TRDPL
@@ -289,7 +289,7 @@ namespace MART_PDA_SERVER
                 string[] pname = { "cdStore", "cdTrdpl", "dsTrdpl" };
                 string[] pvalue = { cdStore, cdTrdpl, dsTrdpl };
 
-                dataTable = dbTools.DBExecuteSQLDataTable(StaticClass.connectionString, msg, pname, pvalue, "listDataTable", ref err, ref errMsg);
+                dataTable = dbTools.DBExecuteSQLDataTable(StaticClass.connectionString, strSql, pname, pvalue, "listDataTable", ref err, ref errMsg);
                 if (err != "0000")
                 {
                     throw new Exception(errMsg);
@@ -311,13 +311,13 @@ namespace MART_PDA_SERVER
         #region 고객 다운로드 (20)
         private void msMemberDB(string gubun, string dsClass)
         {
-            string msg = "";
+            string strSql = "";
             try
             {
                 // Both halves of UNION ALL must keep 17 columns in the same order; the second half
                 // maps trade partner fields onto the member column names, and the ORDER BY sorts
                 // the combined result.
-                msg = @"
+                strSql = @"
   SELECT  T1.CD_STORE
              ,T1.CD_MEMBER
              ,T1.NM_MEMBER
@@ -411,7 +411,7 @@ LEFT OUTER JOIN             MS_CODE AS T2
                 string[] pname = { "cdStore", "dsClass01", "dsClass02" };
                 string[] pvalue = { cdStore, dsClass01, dsClass02 };
 
-                dataTable = dbTools.DBExecuteSQLDataTable(StaticClass.connectionString, msg, pname, pvalue, "listDataTable", ref err, ref errMsg);
+                dataTable = dbTools.DBExecuteSQLDataTable(StaticClass.connectionString, strSql, pname, pvalue, "listDataTable", ref err, ref errMsg);
                 if (err != "0000")
                 {
                     throw new Exception(errMsg);
@@ -433,14 +433,14 @@ LEFT OUTER JOIN             MS_CODE AS T2
         #region 사원 다운로드 (40)
         private void msSawonDB(string gubun, string pdaGubun, string cdSawon)
         {
-            string msg = "";
+            string strSql = "";
             try
             {
                 // Both queries return the same 19 columns so the terminal parses rows the same
                 // way; the "1" branch fills the last two with empty strings.
                 if (pdaGubun == "1")
                 {
-                    msg = @"
+                    strSql = @"
   SELECT  CD_STORE
           ,CD_SAWON
           ,NM_SAWON
@@ -471,7 +471,7 @@ LEFT OUTER JOIN             MS_CODE AS T2
                     // T3 is keyed on @cdStore, so every employee of the requested store gets the
                     // same INPUT_GOODS_GRADE, taken as the single character at position 253 of
                     // CONF in store '0000'; if CONF is shorter, the value is empty.
-                    msg = @"
+                    strSql = @"
   SELECT  T1.CD_STORE  
             ,T1.CD_SAWON  
             ,T1.NM_SAWON  
@@ -512,7 +512,7 @@ LEFT OUTER JOIN             MS_SAWON_STORE T2
                 string[] pname = { "cdStore", "cdSawon" };
                 string[] pvalue = { cdStore, cdSawon };
 
-                dataTable = dbTools.DBExecuteSQLDataTable(StaticClass.connectionString, msg, pname, pvalue, "listDataTable", ref err, ref errMsg);
+                dataTable = dbTools.DBExecuteSQLDataTable(StaticClass.connectionString, strSql, pname, pvalue, "listDataTable", ref err, ref errMsg);
                 if (err != "0000")
                 {
                     throw new Exception(errMsg);
@@ -534,13 +534,13 @@ LEFT OUTER JOIN             MS_SAWON_STORE T2
         #region 발주내역 다운로드 (120)
         private void slOrderHDB(string gubun, string ymdOrder, string noOrder)
         {
-            string msg = "";
+            string strSql = "";
             try
             {
                 // Only orders with DS_ORDER '0' and no NO_BUY_REF are sent; the inner join also
                 // drops orders whose partner is missing from MS_TRD or is not of type 'B'. Empty
                 // ymdOrder or noOrder matches every value.
-                msg = @"
+                strSql = @"
   SELECT  T1.CD_STORE,
              T1.YMD_ORDER,
             T1.NO_ORDER, 
@@ -571,7 +571,7 @@ ORDER BY T1.CD_STORE, T1.YMD_ORDER, T1.NO_ORDER";
                 string[] pname = { "cdStore", "ymdOrder", "noOrder" };
                 string[] pvalue = { cdStore, ymdOrder, noOrder };
 
-                dataTable = dbTools.DBExecuteSQLDataTable(StaticClass.connectionString, msg, pname, pvalue, "listDataTable", ref err, ref errMsg);
+                dataTable = dbTools.DBExecuteSQLDataTable(StaticClass.connectionString, strSql, pname, pvalue, "listDataTable", ref err, ref errMsg);
                 if (err != "0000")
                 {
                     throw new Exception(errMsg);
@@ -593,13 +593,13 @@ ORDER BY T1.CD_STORE, T1.YMD_ORDER, T1.NO_ORDER";
         #region 발주내역상세 다운로드 (121)
         private void slOrderDDB(string gubun, string ymdOrder, string noOrder, string cdGoods)
         {
-            string msg = "";
+            string strSql = "";
             try
             {
                 // The T4 join is outer so goods without a linked bottle still appear, with
                 // PR_BOTTLE NULL, which is sent as an empty field; the inner joins drop lines
                 // whose goods or partner row is missing, and only supplier partners are kept.
-                msg = @"
+                strSql = @"
   SELECT  T2.CD_STORE
            ,T2.YMD_ORDER
            ,T2.NO_ORDER
@@ -648,7 +648,7 @@ ORDER BY T1.CD_STORE, T1.YMD_ORDER, T1.NO_ORDER";
                 string[] pname = { "cdStore", "ymdOrder", "noOrder", "cdGoods" };
                 string[] pvalue = { cdStore, ymdOrder, noOrder, cdGoods };
 
-                dataTable = dbTools.DBExecuteSQLDataTable(StaticClass.connectionString, msg, pname, pvalue, "listDataTable", ref err, ref errMsg);
+                dataTable = dbTools.DBExecuteSQLDataTable(StaticClass.connectionString, strSql, pname, pvalue, "listDataTable", ref err, ref errMsg);
                 if (err != "0000")
                 {
                     throw new Exception(errMsg);
@@ -670,13 +670,13 @@ ORDER BY T1.CD_STORE, T1.YMD_ORDER, T1.NO_ORDER";
         #region 할인행사(기간별) 다운로드 (150-1)
         private void msSpcHDB(string gubun, string dsSpc, string noSpc)
         {
-            string msg = "";
+            string strSql = "";
             try
             {
                 // DT_TO is compared as an eight-digit year-month-day string, so it must be stored
                 // in that same form for the text comparison to order correctly; events ending
                 // today are still included.
-                msg = @"
+                strSql = @"
   SELECT  T1.CD_STORE,
           T1.DS_SPC,
           T1.NO_SPC,
@@ -703,7 +703,7 @@ ORDER BY T1.CD_STORE, T1.YMD_ORDER, T1.NO_ORDER";
                 string[] pname = { "cdStore", "dsSpc", "noSpc" };
                 string[] pvalue = { cdStore, dsSpc, noSpc };
 
-                dataTable = dbTools.DBExecuteSQLDataTable(StaticClass.connectionString, msg, pname, pvalue, "listDataTable", ref err, ref errMsg);
+                dataTable = dbTools.DBExecuteSQLDataTable(StaticClass.connectionString, strSql, pname, pvalue, "listDataTable", ref err, ref errMsg);
                 if (err != "0000")
                 {
                     throw new Exception(errMsg);
@@ -725,13 +725,13 @@ ORDER BY T1.CD_STORE, T1.YMD_ORDER, T1.NO_ORDER";
         #region 할인행사(상품별) 다운로드 (151)
         private void msSpcDDB(string gubun, string cdGoods, string cdClass, string cdTrdpl)
         {
-            string msg = "";
+            string strSql = "";
             try
             {
                 // CD_GOODS is matched against a goods, class or partner code, so any of the three
                 // keys finds an event line; when all three are empty every line of active,
                 // unexpired events is sent.
-                msg = @"
+                strSql = @"
   SELECT  T1.CD_STORE
             ,T1.DS_SPC
             ,T1.NO_SPC
@@ -761,7 +761,7 @@ ORDER BY T1.CD_STORE, T1.YMD_ORDER, T1.NO_ORDER";
                 string[] pname = { "cdStore", "cdGoods", "cdClass", "cdTrdpl" };
                 string[] pvalue = { cdStore, cdGoods, cdClass, cdTrdpl };
 
-                dataTable = dbTools.DBExecuteSQLDataTable(StaticClass.connectionString, msg, pname, pvalue, "listDataTable", ref err, ref errMsg);
+                dataTable = dbTools.DBExecuteSQLDataTable(StaticClass.connectionString, strSql, pname, pvalue, "listDataTable", ref err, ref errMsg);
                 if (err != "0000")
                 {
                     throw new Exception(errMsg);
@@ -783,12 +783,12 @@ ORDER BY T1.CD_STORE, T1.YMD_ORDER, T1.NO_ORDER";
         #region 상품분류 다운로드 (161)
         private void msGoodsClassDB(string gubun)
         {
-            string msg = "";
+            string strSql = "";
             try
             {
                 // The full class name comes from a database function per row, so the cost grows
                 // with the number of classes.
-                msg = @"
+                strSql = @"
   SELECT  CD_STORE
           ,CD_CLASS
           ,NM_CLASS
@@ -802,7 +802,7 @@ ORDER BY T1.CD_STORE, T1.YMD_ORDER, T1.NO_ORDER";
                 string[] pname = { "cdStore" };
                 string[] pvalue = { cdStore };
 
-                dataTable = dbTools.DBExecuteSQLDataTable(StaticClass.connectionString, msg, pname, pvalue, "listDataTable", ref err, ref errMsg);
+                dataTable = dbTools.DBExecuteSQLDataTable(StaticClass.connectionString, strSql, pname, pvalue, "listDataTable", ref err, ref errMsg);
                 if (err != "0000")
                 {
                     throw new Exception(errMsg);
@@ -824,12 +824,12 @@ ORDER BY T1.CD_STORE, T1.YMD_ORDER, T1.NO_ORDER";
         #region 상품별 진열위치(MS_GOODS_POSITION) 다운로드 (162)
         private void msGoodsPositionDB(string gubun)
         {
-            string msg = "";
+            string strSql = "";
             try
             {
                 // As with classes, the full position name is built by a database function for each
                 // row.
-                msg = @"
+                strSql = @"
   SELECT  T1.CD_STORE,
           T1.CD_POSITION,
           T1.NM_POSITION,
@@ -843,7 +843,7 @@ ORDER BY T1.CD_STORE, T1.YMD_ORDER, T1.NO_ORDER";
                 string[] pname = { "cdStore" };
                 string[] pvalue = { cdStore };
 
-                dataTable = dbTools.DBExecuteSQLDataTable(StaticClass.connectionString, msg, pname, pvalue, "listDataTable", ref err, ref errMsg);
+                dataTable = dbTools.DBExecuteSQLDataTable(StaticClass.connectionString, strSql, pname, pvalue, "listDataTable", ref err, ref errMsg);
                 if (err != "0000")
                 {
                     throw new Exception(errMsg);
